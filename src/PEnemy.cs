@@ -1,0 +1,10 @@
+public enum PEnemy {
+
+	ACOLYTE,
+	BERSERKER,
+	DUELIST,
+	CHAMPION,
+	ARCHER,
+	DREYGOR,
+	REMJA,
+}

@@ -1,0 +1,7 @@
+internal enum Step {
+
+	WALK,
+	WEAPON,
+	PICKUP,
+	PORTAL
+}

@@ -1,0 +1,50 @@
+public enum PPlant {
+	GRASS,
+	SEAGRASS,
+	POPPY,
+	AMANTIA,
+	MOREL,
+	TREE,
+}
+
+public enum PStructure {
+	ROCK,
+	PEBBLE,
+	TORCH,
+	CAIRN,
+	PIER,
+	LOG,
+	HOUSE,
+	FIREPLACE,
+	RUNEROCK,
+	RUNEPLATE
+}
+
+public enum PWaypoint {
+	TUTORIAL,
+	PORTAL,
+	TROKAR,
+	VILLAGE,
+	CASTLE,
+	PUZZLE_RUNE,
+	PUZZLE_ANOMALY,
+	PUZZLE_CAVEMAZE,
+	BOSS_DREYGOR,
+	BOSS_REMJA
+}
+
+public enum PWeapon {
+	NONE,
+	STICK,
+	CLUB,
+	AXE,
+	SWORD,
+	SPEAR,
+	WARHAMMER,
+	DANEAXE,
+	CLAYMORE,
+	BOW,
+	CROSSBOW,
+	SHIELD,
+	ARROW,
+}
