@@ -19,7 +19,7 @@ public class Pickup : Interactable {
             game.unlockPortal();
         }
         int health = 0;
-        if(effect == Effect.OFUTE) {
+        if(effect == Effect.POPPY) {
             health = 10;
         }
         if (effect == Effect.AMANITA) {

@@ -33,7 +33,7 @@ public class RunePuzzle : Waypoint
                 i--;
                 continue;
             }
-            Transform test = bGen.Spawn(PStructure.RUNEROCK, r);
+            Transform test = bGen.Spawn(PStructure.RUNEROCK, r, Vector3.one);
 
             do
             {
@@ -51,7 +51,7 @@ public class RunePuzzle : Waypoint
             float x = m.verts[index].x + size * Mathf.Cos(angle);
             float z = m.verts[index].z + size * Mathf.Sin(angle);
             r = m.getIndex(x, z);
-            Transform ende = bGen.Spawn(PStructure.RUNEPLATE, r);
+            Transform ende = bGen.Spawn(PStructure.RUNEPLATE, r, Vector3.one);
             ende.LookAt(new Vector3(m.verts[index].x, ende.position.y, m.verts[index].z));
             plates[i] = ende.GetChild(0).GetComponent<PressurePlate>();
             plates[i].transform.GetChild(0).GetComponent<Image>().sprite = runes[i];

@@ -1,4 +1,5 @@
 public enum WeaponType {
+	NONE = 0,
 	ONEHANDED = 1,
 	SPEAR = 2,
 	HAMMER = 3,

@@ -1,0 +1,146 @@
+// The start: plays the Unity player's part. Builds the scene, runs the loop, hands each input line
+// to the game's own handlers and prints what the screen shows.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+namespace Host {
+    public static class Program {
+        public static int Main(string[] args) {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            for (int i = 0; i + 1 < args.Length; i++)
+                if (args[i] == "--data") Application.persistentDataPath = Path.GetFullPath(args[i + 1]);
+            Directory.CreateDirectory(Application.persistentDataPath);
+            bool quit = false;
+            Application.quitting += () => quit = true;
+            Application.logMessageReceived += (message, _, type) => {
+                if (type != LogType.Log) Console.Error.WriteLine(type + ": " + message);
+            };
+            Player player = args.Contains("prototype") ? new Player(Prototype.Build()) : new Player(Scene.Build());
+            player.Run(0.02f);
+            Console.WriteLine(player.Screen());
+            string line;
+            while (!quit && (line = Console.ReadLine()) != null) {
+                if (line.Trim().Length == 0 || line.StartsWith("#")) continue;
+                Console.WriteLine("> " + line);
+                try { player.Input(line); } catch (Exception e) { Console.WriteLine("! " + (e.InnerException ?? e).Message); }
+                Console.WriteLine(player.Screen());
+            }
+            return 0;
+        }
+    }
+
+    /// <summary>Takes the input lines the player would give and reads back the screen.</summary>
+    public class Player {
+        public readonly Scene scene;
+        public readonly Prototype prototype;
+        readonly Dictionary<string, string> handlers = new Dictionary<string, string> {
+            ["move"] = "OnMove", ["look"] = "OnLook", ["sprint"] = "OnSprint", ["jump"] = "OnJump", ["dodge"] = "OnDodge",
+            ["aim"] = "OnAim", ["attack"] = "OnAttack", ["heavy"] = "OnHeavyAttack", ["parry"] = "OnParry", ["swap"] = "OnSwap",
+            ["drop"] = "OnDrop", ["heal"] = "OnHeal", ["interact"] = "OnInteract",
+        };
+        readonly Dictionary<string, string> actionNames = new Dictionary<string, string> {
+            ["heavy"] = "HeavyAttack",
+        };
+
+        public Player(Scene scene) { this.scene = scene; }
+        public Player(Prototype prototype) { this.prototype = prototype; }
+
+        public void Run(float seconds) => Loop.Run(seconds);
+
+        /// <summary>Handles one input line.</summary>
+        public void Input(string line) {
+            string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string cmd = w[0];
+            bool release = w.Length > 1 && w[^1] == "release";
+            if (cmd == "wait") { Run(F(w[1])); return; }
+            if (prototype != null) { prototype.Input(w); Loop.Frame(0.02f); return; }
+            if (cmd == "press") InputSystem.Press(w[1]);
+            else if (cmd == "rebind") {
+                ControlRebind c = scene.game.transform.Find("Controls/" + w[1]).GetComponent<ControlRebind>();
+                if (w[2] == "gamepad") c.RebindGamepad(); else c.RebindMnK();
+            } else if (cmd == "select") EventSystem.current.SetSelectedGameObject(scene.game.transform.Find(line.Trim().Substring(7)).gameObject);
+            else if (cmd == "escape") scene.game.Escape(Context(release, 1f, scene.actions.FindAction("Escape")));
+            else if (cmd == "submit") {
+                if (release) InputSystem.Release("<Keyboard>/enter"); else InputSystem.Press("<Keyboard>/enter");
+            } else if (handlers.TryGetValue(cmd, out string handler)) {
+                object value = w.Length >= 3 && !release ? new Vector2(F(w[1]), F(w[2])) : cmd == "move" || cmd == "look" ? Vector2.zero : (object)(release ? 0f : 1f);
+                InputAction action = scene.actions.FindAction(actionNames.GetValueOrDefault(cmd, char.ToUpper(cmd[0]) + cmd.Substring(1)));
+                InputAction.CallbackContext ctx = cmd == "heal" && !release
+                    ? new InputAction.CallbackContext(InputActionPhase.Started, value, action) : Context(release, value, action);
+                typeof(Munu).GetMethod(handler).Invoke(scene.munu, new object[] { ctx });
+            } else Button(w);
+            Loop.Frame(0.02f);
+        }
+
+        static InputAction.CallbackContext Context(bool release, object value, InputAction action) =>
+            new InputAction.CallbackContext(release ? InputActionPhase.Canceled : InputActionPhase.Performed, value, action);
+
+        static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        /// <summary>A menu button: a public GameStatus method called with its arguments.</summary>
+        void Button(string[] w) {
+            MethodInfo m = typeof(GameStatus).GetMethods().FirstOrDefault(x => x.Name == w[0] && x.GetParameters().Length == w.Length - 1)
+                ?? throw new ArgumentException("unknown input: " + w[0]);
+            object[] args = m.GetParameters().Select((p, i) => Convert.ChangeType(w[i + 1], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+            m.Invoke(scene.game, args);
+        }
+
+        static bool Shown(Transform t) => t != null && t.gameObject.activeInHierarchy;
+        static string Text(Transform t) => t?.GetComponent<TextMeshProUGUI>()?.text;
+
+        /// <summary>What the screen shows.</summary>
+        public string Screen() {
+            if (prototype != null) return prototype.Screen();
+            StringBuilder sb = new StringBuilder();
+            Transform ui = scene.game.transform;
+            string[] menus = { "Menu", "NewGame", "Settings", "Controls", "Load", "Dialogue", "Loading" };
+            sb.AppendLine("  menus: " + string.Join(", ", menus.Where(m => Shown(ui.Find(m)))) + (Time.timeScale == 0 ? " (paused)" : ""));
+            if (Shown(ui.Find("Loading"))) {
+                sb.AppendLine("  loading: " + ui.Find("Loading/Text").GetComponent<UnityEngine.UI.Text>().text.Replace("\n", " | "));
+                sb.AppendLine("  progress: " + ui.Find("Loading/Progress").GetComponent<Slider>().value.ToString("0.00"));
+            }
+            if (Shown(ui.Find("Load")))
+                for (int i = 1; i <= 3; i++) {
+                    Transform slot = ui.Find("Load/Save Slot " + i);
+                    sb.AppendLine($"  slot {i}{(slot.GetComponent<Image>().color == Color.red ? " (current)" : "")}: {Text(slot.Find("Text")).Replace("\n", " | ")}"
+                        + (Shown(ui.Find("Load/Delete " + i)) ? " [Delete]" : ""));
+                }
+            if (Shown(ui.Find("Settings"))) {
+                Transform c = ui.Find("Settings/Container");
+                sb.AppendLine($"  settings: quality {Text(c.Find("Quality/Selected"))}, resolution {Text(c.Find("Resolution/Selected"))}, " +
+                    $"showFPS {c.Find("ShowFPS").GetComponent<Toggle>().isOn}, fullscreen {c.Find("Fullscreen").GetComponent<Toggle>().isOn}, " +
+                    string.Join(", ", new[] { "LookSens", "Brightness", "SoundVol", "MusicVol" }.Select(s => s + " " + c.Find(s).GetComponent<Slider>().value)));
+            }
+            if (Shown(ui.Find("Controls")))
+                foreach (Transform c in ui.Find("Controls"))
+                    sb.AppendLine($"  control {c.name}: gamepad {Text(c.Find("Gamepad/Text"))}, keyboard {Text(c.Find("MnK/Text"))}");
+            if (Shown(ui.Find("Dialogue"))) {
+                sb.AppendLine("  dialogue: " + Text(ui.Find("Dialogue/Text")));
+                int n = 0;
+                foreach (Transform o in ui.Find("Dialogue/Options"))
+                    if (Shown(o)) sb.AppendLine($"  option {n++}: {Text(o.Find("Text"))}");
+            }
+            if (EventSystem.current.currentSelectedGameObject is GameObject sel && sel) sb.AppendLine("  selected: " + sel.name);
+            if (Text(ui.Find("Hint")) is string hint && hint.Length > 0) sb.AppendLine("  hint: " + hint);
+            if (Text(ui.Find("Prompt")) is string prompt && prompt.Length > 0) sb.AppendLine("  prompt: " + prompt);
+            if (Shown(ui.Find("FPS"))) sb.AppendLine("  fps: " + Text(ui.Find("FPS")));
+            Munu m = scene.munu;
+            sb.AppendLine($"  health {m.health.value:0.##}/{m.health.maxValue}" + (Shown(m.herbs.transform) ? $", herbs {m.herbs.value:0.##}/{m.herbs.maxValue}" : "")
+                + $", level {scene.game.save.level}, seed {scene.game.save.seed}, difficulty {scene.game.save.difficulty}");
+            string held = string.Join(", ", new[] { m.rHandSlot, m.lHandSlot, m.backSlot }.Select(s => s.name + " " + (s.childCount > 0 ? s.GetChild(0).name : "-")));
+            sb.Append($"  hero at {m.character.transform.position}, grounded {m.character.isGrounded}; {held}");
+            return sb.ToString();
+        }
+    }
+}
