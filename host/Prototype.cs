@@ -14,6 +14,7 @@ namespace Host {
         public static Prototype Build() {
             Loop.Reset();
             Props.Clear();
+            UnityEngine.Input.ResetInputAxes();
             Prototype p = new Prototype();
             new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             Transform floor = Props.Shape("Floor", null, Color.gray).transform;

@@ -28,6 +28,7 @@ namespace Host {
         public static Scene Build() {
             Loop.Reset();
             Props.Clear();
+            InputSystem.Reset();
             Display.main.systemWidth = 1920;
             Display.main.systemHeight = 1080;
             QualitySettings.names = new[] { "Low", "Medium", "High", "Ultra" };
