@@ -80,7 +80,7 @@ public class ControlRebind : MonoBehaviour {
         // Any rebind still running is cancelled so only one listens for input.
         rebindingOperation?.Cancel();
 
-        rebindingOperation = action.PerformInteractiveRebinding(-1);
+        rebindingOperation = action.PerformInteractiveRebinding(bindingIndex);
 
         rebindingOperation.OnCancel(
            operation => {});

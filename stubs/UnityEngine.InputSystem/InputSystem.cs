@@ -30,35 +30,22 @@ namespace UnityEngine.InputSystem {
         public string name { get; set; }
         public string path { get; set; }
         public string overridePath { get; set; }
-        public string action { get; set; }
-        public string groups { get; set; }
-        public string interactions { get; set; }
-        public string processors { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
         public Guid id { get; set; }
         /// <summary>The override when there is one (an empty override disables the binding), else the path.</summary>
         public string effectivePath => overridePath ?? path;
         public bool hasOverrides => overridePath != null;
-        public override string ToString() =>
-            (string.IsNullOrEmpty(action) ? "" : action + ":") + effectivePath + (string.IsNullOrEmpty(groups) ? "" : "[" + groups + "]");
     }
 
     /// <summary>A device control, made from a binding path such as "&lt;Keyboard&gt;/k".</summary>
     public class InputControl {
-        internal readonly string bindingPath;
         internal InputControl(string bindingPath) {
-            this.bindingPath = bindingPath;
             ControlPaths.Split(bindingPath, out string device, out string control);
             path = "/" + device + "/" + control;
-            name = control.Substring(control.LastIndexOf('/') + 1);
-            displayName = shortDisplayName = ControlPaths.DisplayName(bindingPath);
             layout = ControlPaths.Layout(bindingPath);
         }
         public string path { get; }
-        public string name { get; }
-        public string displayName { get; }
-        public string shortDisplayName { get; }
         public string layout { get; }
         public override string ToString() => layout + ":" + path;
     }
@@ -66,7 +53,6 @@ namespace UnityEngine.InputSystem {
     public class InputActionAsset : ScriptableObject {
         InputActionMap[] maps = Array.Empty<InputActionMap>();
         public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(maps);
-        public bool enabled => maps.Any(m => m.enabled);
 
         /// <summary>Reads the .inputactions JSON; like Unity, unreadable JSON throws an ArgumentException.</summary>
         public static InputActionAsset FromJson(string json) {
@@ -76,43 +62,28 @@ namespace UnityEngine.InputSystem {
             asset.name = ControlPaths.Str(root, "name") ?? "";
             List<InputActionMap> maps = new List<InputActionMap>();
             if (root.TryGetProperty("maps", out JsonElement jmaps) && jmaps.ValueKind == JsonValueKind.Array)
-                foreach (JsonElement jmap in jmaps.EnumerateArray()) maps.Add(InputActionMap.FromJson(jmap, asset));
+                foreach (JsonElement jmap in jmaps.EnumerateArray()) maps.Add(InputActionMap.FromJson(jmap));
             asset.maps = maps.ToArray();
             return asset;
         }
 
-        public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false) {
-            InputActionMap map = maps.FirstOrDefault(m => ControlPaths.NameOrId(nameOrId, m.name, m.id));
-            if (map == null && throwIfNotFound) throw new ArgumentException($"Cannot find action map '{nameOrId}' in '{this}'");
-            return map;
-        }
-
-        /// <summary>Finds an action by name (any map), "Map/Action" or id; names ignore case as in Unity.</summary>
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) {
+        /// <summary>Finds an action by name (any map) or id; names ignore case as in Unity.</summary>
+        public InputAction FindAction(string actionNameOrId) {
             if (actionNameOrId == null) throw new ArgumentNullException(nameof(actionNameOrId));
-            InputAction action = null;
-            int slash = actionNameOrId.IndexOf('/');
-            if (slash >= 0) action = FindActionMap(actionNameOrId.Substring(0, slash))?.FindAction(actionNameOrId.Substring(slash + 1));
-            else foreach (InputActionMap map in maps) if ((action = map.FindAction(actionNameOrId)) != null) break;
-            if (action == null && throwIfNotFound) throw new ArgumentException($"No action '{actionNameOrId}' in '{this}'");
-            return action;
+            return AllActions.FirstOrDefault(a => ControlPaths.NameOrId(actionNameOrId, a.name, a.id));
         }
 
-        public void Enable() { foreach (InputActionMap m in maps) m.Enable(); }
-        public void Disable() { foreach (InputActionMap m in maps) m.Disable(); }
+        public void Enable() { foreach (InputAction a in AllActions) a.Enable(); }
         internal IEnumerable<InputAction> AllActions => maps.SelectMany(m => m.actions);
     }
 
     public sealed class InputActionMap {
         InputAction[] actionArray = Array.Empty<InputAction>();
         public string name { get; private set; }
-        public Guid id { get; private set; }
-        public InputActionAsset asset { get; private set; }
         public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(actionArray);
-        public bool enabled => actionArray.Any(a => a.enabled);
 
-        internal static InputActionMap FromJson(JsonElement jmap, InputActionAsset asset) {
-            InputActionMap map = new InputActionMap { name = ControlPaths.Str(jmap, "name") ?? "", id = ControlPaths.Id(jmap), asset = asset };
+        internal static InputActionMap FromJson(JsonElement jmap) {
+            InputActionMap map = new InputActionMap { name = ControlPaths.Str(jmap, "name") ?? "" };
             List<InputAction> actions = new List<InputAction>();
             if (jmap.TryGetProperty("actions", out JsonElement jactions) && jactions.ValueKind == JsonValueKind.Array)
                 foreach (JsonElement ja in jactions.EnumerateArray()) {
@@ -131,8 +102,6 @@ namespace UnityEngine.InputSystem {
                     if (action == null) continue;
                     byAction[action].Add(new InputBinding {
                         name = ControlPaths.Str(jb, "name") ?? "", id = ControlPaths.Id(jb), path = ControlPaths.Str(jb, "path") ?? "",
-                        action = action.name, groups = ControlPaths.Str(jb, "groups") ?? "",
-                        interactions = ControlPaths.Str(jb, "interactions") ?? "", processors = ControlPaths.Str(jb, "processors") ?? "",
                         isComposite = ControlPaths.Bool(jb, "isComposite"), isPartOfComposite = ControlPaths.Bool(jb, "isPartOfComposite"),
                     });
                 }
@@ -140,15 +109,6 @@ namespace UnityEngine.InputSystem {
             map.actionArray = actions.ToArray();
             return map;
         }
-
-        public InputAction FindAction(string nameOrId, bool throwIfNotFound = false) {
-            InputAction action = actionArray.FirstOrDefault(a => ControlPaths.NameOrId(nameOrId, a.name, a.id));
-            if (action == null && throwIfNotFound) throw new ArgumentException($"No action '{nameOrId}' in map '{name}'");
-            return action;
-        }
-        public void Enable() { foreach (InputAction a in actionArray) a.Enable(); }
-        public void Disable() { foreach (InputAction a in actionArray) a.Disable(); }
-        public override string ToString() => (asset != null ? asset.name + ":" : "") + name;
     }
 
     public sealed class InputAction {
@@ -211,7 +171,6 @@ namespace UnityEngine.InputSystem {
             public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
-            public object ReadValueAsObject() => value;
 
             public TValue ReadValue<TValue>() where TValue : struct {
                 if (value == null) return default;
@@ -221,7 +180,6 @@ namespace UnityEngine.InputSystem {
                 throw new InvalidOperationException(
                     $"Cannot read value of type '{typeof(TValue).Name}' from a value of type '{value.GetType().Name}' (action '{action}')");
             }
-            public override string ToString() => $"{{ action={action} phase={phase} value={value} }}";
         }
     }
 

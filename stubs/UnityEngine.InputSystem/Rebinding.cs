@@ -14,11 +14,6 @@ namespace UnityEngine.InputSystem {
             action.bindingArray[bindingIndex].overridePath = path;
         }
 
-        public static void RemoveBindingOverride(this InputAction action, int bindingIndex) {
-            CheckIndex(action, bindingIndex);
-            action.bindingArray[bindingIndex].overridePath = null;
-        }
-
         public static void RemoveAllBindingOverrides(this InputActionAsset asset) {
             foreach (InputAction a in asset.AllActions)
                 for (int i = 0; i < a.bindingArray.Length; i++) a.bindingArray[i].overridePath = null;
@@ -84,7 +79,7 @@ namespace UnityEngine.InputSystem {
         /// </summary>
         public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex = -1) {
             if (action == null) throw new ArgumentNullException(nameof(action));
-            RebindingOperation rebind = new RebindingOperation().WithAction(action).OnMatchWaitForAnother(0.05f)
+            RebindingOperation rebind = new RebindingOperation().WithAction(action)
                 .WithControlsExcluding("<Pointer>/delta").WithControlsExcluding("<Pointer>/position")
                 .WithControlsExcluding("<Touchscreen>/touch*/position").WithControlsExcluding("<Touchscreen>/touch*/delta")
                 .WithControlsExcluding("<Mouse>/clickCount");
@@ -92,7 +87,7 @@ namespace UnityEngine.InputSystem {
             if (bindingIndex >= 0) {
                 CheckIndex(action, bindingIndex);
                 if (action.bindingArray[bindingIndex].isComposite)
-                    throw new InvalidOperationException($"Cannot perform rebinding on composite binding '{action.bindingArray[bindingIndex]}' of '{action}'");
+                    throw new InvalidOperationException($"Cannot perform rebinding on composite binding {bindingIndex} of '{action}'");
                 rebind.WithTargetBinding(bindingIndex);
             }
             return rebind;
@@ -112,14 +107,9 @@ namespace UnityEngine.InputSystem {
             readonly List<string> excludedPaths = new List<string>();
             Action<RebindingOperation> onComplete, onCancel;
 
-            public InputAction action => actionToRebind;
             public string expectedControlType { get; private set; }
             public InputControl selectedControl { get; private set; }
-            /// <summary>Kept for Unity's surface; the stand-in has no competing controls and completes at once.</summary>
-            public float waitSecondsAfterMatch { get; private set; }
-            public bool started { get; private set; }
-            public bool completed { get; private set; }
-            public bool canceled { get; private set; }
+            bool started;
 
             public RebindingOperation WithAction(InputAction action) {
                 if (action == null) throw new ArgumentNullException(nameof(action));
@@ -129,8 +119,6 @@ namespace UnityEngine.InputSystem {
                 else if (action.type == InputActionType.Button) expectedControlType = "Button";
                 return this;
             }
-
-            public RebindingOperation WithExpectedControlType(string layoutName) { expectedControlType = layoutName; return this; }
 
             /// <summary>A composite part expects the part's control type (a button for the vector and axis composites).</summary>
             public RebindingOperation WithTargetBinding(int bindingIndex) {
@@ -146,7 +134,6 @@ namespace UnityEngine.InputSystem {
 
             public RebindingOperation WithControlsExcluding(string path) { excludedPaths.Add(path); return this; }
             public RebindingOperation WithCancelingThrough(string binding) { cancelPath = binding; return this; }
-            public RebindingOperation OnMatchWaitForAnother(float seconds) { waitSecondsAfterMatch = seconds; return this; }
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { onComplete = callback; return this; }
             public RebindingOperation OnCancel(Action<RebindingOperation> callback) { onCancel = callback; return this; }
 
@@ -156,14 +143,14 @@ namespace UnityEngine.InputSystem {
                 if (actionToRebind.bindingArray.Length == 0)
                     throw new InvalidOperationException($"Action '{actionToRebind}' must have at least one existing binding");
                 if (actionToRebind.enabled) throw new InvalidOperationException($"Cannot rebind action '{actionToRebind}' while it is enabled");
-                started = true; completed = canceled = false;
+                started = true;
                 running.Add(this);
                 return this;
             }
 
             public RebindingOperation Cancel() {
                 if (!started) return this;
-                started = false; canceled = true;
+                started = false;
                 running.Remove(this);
                 Invoke(onCancel);
                 return this;
@@ -184,7 +171,7 @@ namespace UnityEngine.InputSystem {
                 if (index < 0) throw new InvalidOperationException($"No binding of '{actionToRebind}' to rebind");
                 selectedControl = new InputControl(path);
                 actionToRebind.ApplyBindingOverride(index, path);
-                started = false; completed = true;
+                started = false;
                 running.Remove(this);
                 Invoke(onComplete);
                 selectedControl = null; // Unity clears its candidates once the callbacks have run
