@@ -97,8 +97,7 @@ public class Fir : Hittable
         if(alreadyHit) return;
         alreadyHit = true;
         // Remove branches
-        for(int n = 0; n < 50; n++){
-            // Assumes 50 branch children after the trunk at index 0.
+        for(int n = 0; n < transform.childCount - 1; n++){
             Destroy(transform.GetChild(1 + n).gameObject);
         }          
         var rigid = GetComponent<Rigidbody>();

@@ -16,7 +16,7 @@ public class MaterialGen : MonoBehaviour
     }
     void Start()
     {
-        createTexture();
+        GetComponent<Renderer>().material.mainTexture = createTexture();
     }
     /// <summary>
     /// Builds a 1024 by 1024 cell texture: every pixel takes the colour of the nearest of 300

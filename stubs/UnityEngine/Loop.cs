@@ -169,6 +169,7 @@ namespace UnityEngine {
         }
 
         static void Advance(Coroutine c) {
+            c.frame = Time.frameCount;
             while (c.routines.Count > 0) {
                 bool more;
                 try { more = c.routines.Peek().MoveNext(); } catch (Exception e) { Debug.LogException(e); c.done = true; return; }
@@ -185,7 +186,8 @@ namespace UnityEngine {
         static void RunCoroutines() {
             foreach (Coroutine c in coroutines.ToList()) {
                 if (c.stopped || c.done || c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) { c.done = true; continue; }
-                if (c.resumeAt > Time.time) continue;
+                // A yield waits for a later frame, even when the coroutine started in this one.
+                if (c.resumeAt > Time.time || c.frame == Time.frameCount) continue;
                 Advance(c);
             }
             coroutines.RemoveAll(c => c.done);

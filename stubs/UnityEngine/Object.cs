@@ -185,7 +185,7 @@ namespace UnityEngine {
     }
 
     public class MonoBehaviour : Behaviour {
-        internal bool awoken, started;
+        [NonSerialized] internal bool awoken, started;
         public static void print(object message) => Debug.Log(message);
         public void Invoke(string methodName, float time) => Loop.AddInvoke(this, methodName, time);
         public void CancelInvoke() => Loop.CancelInvokes(this, null);
@@ -204,6 +204,7 @@ namespace UnityEngine {
         internal MonoBehaviour owner;
         internal Stack<IEnumerator> routines = new Stack<IEnumerator>();
         internal float resumeAt;
+        internal int frame;
         internal bool stopped;
         internal bool done;
     }
