@@ -6,8 +6,9 @@ namespace UnityEngine.AI {
     public class NavMeshAgent : Behaviour {
         public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, stoppingDistance, baseOffset;
         public bool updateRotation = true, updatePosition = true, autoBraking = true;
-        Vector3 destinationValue, velocityValue;
-        bool hasPathValue, stopped;
+        // The path is run-time state: a copy made by Instantiate starts without one, as in Unity.
+        [NonSerialized] Vector3 destinationValue, velocityValue;
+        [NonSerialized] bool hasPathValue, stopped;
         [NonSerialized] int markedAt = int.MinValue / 2;
 
         public Vector3 destination { get => hasPathValue ? destinationValue : transform.position; set => SetDestination(value); }

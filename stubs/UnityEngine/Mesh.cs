@@ -29,7 +29,15 @@ namespace UnityEngine {
         public Mesh() { }
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = Keep(value, keptVerts); keptVerts = verts; RecalculateBounds(); } }
-        public int[] triangles { get => (int[])tris.Clone(); set { tris = Keep(value, keptTris); keptTris = tris; } }
+        public int[] triangles {
+            get => (int[])tris.Clone();
+            set {
+                // As Unity, triangles that point past the vertices are refused.
+                foreach (int i in value ?? new int[0])
+                    if ((uint)i >= (uint)verts.Length) { Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices."); return; }
+                tris = Keep(value, keptTris); keptTris = tris;
+            }
+        }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = Copy(value); }
         public Color[] colors { get => (Color[])cols.Clone(); set => cols = Copy(value); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = Copy(value); }
@@ -238,9 +246,12 @@ namespace UnityEngine {
                 return false;
             }
             for (int iz = Cz(bmin.z); iz <= Cz(bmax.z); iz++)
-                for (int ix = Cx(bmin.x); ix <= Cx(bmax.x); ix++)
-                    for (int k = start[iz * nx + ix]; k < start[iz * nx + ix + 1]; k++)
+                for (int ix = Cx(bmin.x); ix <= Cx(bmax.x); ix++) {
+                    int c = iz * nx + ix;
+                    if (low[c] > bmax.y || high[c] < bmin.y) continue;
+                    for (int k = start[c]; k < start[c + 1]; k++)
                         if (TriTouches(items[k], bmin, bmax)) return true;
+                }
             return false;
         }
     }

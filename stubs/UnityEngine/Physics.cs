@@ -51,6 +51,7 @@ namespace UnityEngine {
         static List<Collider> colliders = new List<Collider>(), fresh = new List<Collider>(), moving = new List<Collider>(),
             loose = new List<Collider>(), wides = new List<Collider>();
         static List<Rigidbody> bodies = new List<Rigidbody>();
+        internal static int bodyAdds;
         static List<AI.NavMeshAgent> agents = new List<AI.NavMeshAgent>();
         static Dictionary<long, (Collider a, Collider b)> contacts = new Dictionary<long, (Collider, Collider)>();
         static Vector3[] mins = new Vector3[256], maxs = new Vector3[256];
@@ -60,10 +61,11 @@ namespace UnityEngine {
         internal static int steps;
         static float gx0, gz0;
         static bool gridDirty, hooked;
-        static HashSet<Transform> changed = new HashSet<Transform>();
+        static HashSet<Transform> changed = new HashSet<Transform>(ReferenceEqualityComparer.Instance);
         const float Cell = 16f;
 
         internal static void Reset() {
+            foreach (Collider c in colliders) c.index = -1;
             colliders = new List<Collider>(); fresh = new List<Collider>(); moving = new List<Collider>();
             loose = new List<Collider>(); wides = new List<Collider>();
             bodies = new List<Rigidbody>(); agents = new List<AI.NavMeshAgent>();
@@ -85,7 +87,7 @@ namespace UnityEngine {
                     Store(col.index, Vector3.one * float.MaxValue, Vector3.one * float.MinValue, false);
                     col.Changed();
                     break;
-                case Rigidbody rb: bodies.Add(rb); break;
+                case Rigidbody rb: bodies.Add(rb); bodyAdds++; break;
                 case AI.NavMeshAgent agent: agents.Add(agent); break;
             }
         }
@@ -129,7 +131,7 @@ namespace UnityEngine {
                 changed.Clear();
                 n = 0;
             }
-            for (int k = all ? n : Math.Min(n, Math.Max(2048, n / 8)); k > 0; k--, sweep++) {
+            for (int k = all ? n : Math.Min(n, Math.Max(512, n / 8)); k > 0; k--, sweep++) {
                 if (sweep >= n) sweep = 0;
                 Collider c = colliders[sweep];
                 if (!c.destroyed && !c.moves) c.Sync();
@@ -160,7 +162,8 @@ namespace UnityEngine {
                 still.Add(i);
                 x0 = Math.Min(x0, mins[i].x); z0 = Math.Min(z0, mins[i].z); x1 = Math.Max(x1, maxs[i].x); z1 = Math.Max(z1, maxs[i].z);
             }
-            gx0 = still.Count > 0 ? x0 : 0; gz0 = still.Count > 0 ? z0 : 0;
+            if (still.Count == 0) x0 = z0 = x1 = z1 = 0f;
+            gx0 = x0; gz0 = z0;
             gnx = Math.Clamp((int)((x1 - x0) / Cell) + 1, 1, 1024); gnz = Math.Clamp((int)((z1 - z0) / Cell) + 1, 1, 1024);
             gridStart = new int[gnx * gnz + 1];
             int[] next = null;
@@ -338,14 +341,14 @@ namespace UnityEngine {
         struct Pose {
             public Transform t; public Vector3 p, s; public Quaternion r;
             public bool Same(Transform x) {
-                if (!ReferenceEquals(t, x)) return false;
                 Vector3 lp = x.localPosition, ls = x.localScale; Quaternion lr = x.localRotation;
                 return p.x == lp.x && p.y == lp.y && p.z == lp.z && s.x == ls.x && s.y == ls.y && s.z == ls.z
                     && r.x == lr.x && r.y == lr.y && r.z == lr.z && r.w == lr.w;
             }
         }
         bool enabledValue = true, triggerValue;
-        [NonSerialized] internal int id, index = -1, movedAt;
+        [NonSerialized] internal int id, index = -1, movedAt, bodyVersion = -1;
+        [NonSerialized] Rigidbody body;
         [NonSerialized] internal bool dirty = true, inFresh, moves;
         [NonSerialized] internal Matrix4x4 world, inverse;
         [NonSerialized] internal Vector3 wmin, wmax;
@@ -353,7 +356,17 @@ namespace UnityEngine {
 
         public bool enabled { get => enabledValue; set { enabledValue = value; Changed(); } }
         public bool isTrigger { get => triggerValue; set { triggerValue = value; Changed(); } }
-        public Rigidbody attachedRigidbody => destroyed || owner is null ? null : transform.GetComponentInParent<Rigidbody>();
+        /// <summary>The Rigidbody on this object or the nearest parent; cached until a body is added or the chain changes.</summary>
+        public Rigidbody attachedRigidbody {
+            get {
+                if (destroyed || owner is null) return null;
+                if (bodyVersion != Physics.bodyAdds || body is not null && body.destroyed) {
+                    body = transform.GetComponentInParent<Rigidbody>();
+                    bodyVersion = Physics.bodyAdds;
+                }
+                return body;
+            }
+        }
         /// <summary>The world box of the collider.</summary>
         public Bounds bounds { get { Sync(); Bounds b = default; b.SetMinMax(wmin, wmax); return b; } }
 
@@ -373,6 +386,7 @@ namespace UnityEngine {
             for (Transform p = transform; p != null; p = p.parent) depth++;
             bool moved = !dirty;
             if (moved) Physics.Moved(this);
+            bodyVersion = -1;
             dirty = false;
             if (chain.Length != depth) chain = new Pose[depth];
             int i = 0;

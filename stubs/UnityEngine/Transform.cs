@@ -13,18 +13,18 @@ namespace UnityEngine {
 
         internal static Transform Of(Object o) => o as Transform ?? (o as GameObject)?.transform ?? (o as Component)?.transform;
 
-        public Vector3 localPosition { get => localPositionValue; set => localPositionValue = value; }
-        public Quaternion localRotation { get => localRotationValue; set => localRotationValue = value; }
-        public Vector3 localScale { get => localScaleValue; set => localScaleValue = value; }
-        public Vector3 localEulerAngles { get => localRotationValue.eulerAngles; set => localRotationValue = Quaternion.Euler(value); }
+        public Vector3 localPosition { get => localPositionValue; set { localPositionValue = value; Changed(); } }
+        public Quaternion localRotation { get => localRotationValue; set { localRotationValue = value; Changed(); } }
+        public Vector3 localScale { get => localScaleValue; set { localScaleValue = value; Changed(); } }
+        public Vector3 localEulerAngles { get => localRotationValue.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position {
             get => parentValue == null ? localPositionValue : parentValue.localToWorldMatrix.MultiplyPoint3x4(localPositionValue);
-            set => localPositionValue = parentValue == null ? value : parentValue.worldToLocalMatrix.MultiplyPoint3x4(value);
+            set => localPosition = parentValue == null ? value : parentValue.worldToLocalMatrix.MultiplyPoint3x4(value);
         }
         public Quaternion rotation {
             get => parentValue == null ? localRotationValue : parentValue.rotation * localRotationValue;
-            set => localRotationValue = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
+            set => localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale {
@@ -63,7 +63,7 @@ namespace UnityEngine {
                 position = pos;
                 rotation = rot;
                 Vector3 p = newParent == null ? Vector3.one : newParent.lossyScale;
-                localScaleValue = new Vector3(Div(scale.x, p.x), Div(scale.y, p.y), Div(scale.z, p.z));
+                localScale = new Vector3(Div(scale.x, p.x), Div(scale.y, p.y), Div(scale.z, p.z));
             }
             if (gameObject.activeInHierarchy != wasActive) Loop.ActivationChanged(gameObject, !wasActive);
         }
@@ -73,12 +73,16 @@ namespace UnityEngine {
             parentValue?.children.Remove(this);
             parentValue = newParent;
             newParent?.children.Add(this);
+            Changed();
         }
+
+        /// <summary>Tells the physics stand-in which colliders may have moved.</summary>
+        void Changed() => Physics.TransformChanged(this);
 
         internal void SetParentRawKeepingOrder(Transform newParent) => parentValue = newParent;
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPositionValue = p; localRotationValue = r; }
+        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPositionValue = p; localRotation = r; }
 
         /// <summary>Finds a descendant by a path of child names, "a/b".</summary>
         public Transform Find(string path) {
@@ -99,8 +103,8 @@ namespace UnityEngine {
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
         /// <summary>Rotates in local space, as Unity's default Space.Self.</summary>
-        public void Rotate(float x, float y, float z) => localRotationValue = localRotationValue * Quaternion.Euler(x, y, z);
-        public void Rotate(Vector3 axis, float angle) => localRotationValue = localRotationValue * Quaternion.AngleAxis(angle, axis);
+        public void Rotate(float x, float y, float z) => localRotation = localRotationValue * Quaternion.Euler(x, y, z);
+        public void Rotate(Vector3 axis, float angle) => localRotation = localRotationValue * Quaternion.AngleAxis(angle, axis);
         public void RotateAround(Vector3 point, Vector3 axis, float angle) {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
