@@ -32,7 +32,7 @@ namespace Host {
 
             GameObject blob = Props.Shape("Blob", null, Color.green, false);
             blob.tag = "Interact";
-            blob.transform.position = new Vector3(0, 1, 2.5f);
+            blob.transform.position = new Vector3(0, 1, 5);
             blob.AddComponent<CapsuleCollider>();
             blob.AddComponent<Rigidbody>().isKinematic = true;
             GameObject model = Props.Shape("Blob", blob.transform, Color.green, false);
@@ -41,12 +41,13 @@ namespace Host {
             pool.GetComponent<BoxCollider>().isTrigger = true;
             pool.SetActive(false);
             GameObject trigger = Props.Obj("Trigger", blob.transform, typeof(BoxCollider));
+            trigger.layer = LayerMask.NameToLayer("Ignore Raycast");
             trigger.GetComponent<BoxCollider>().isTrigger = true;
             trigger.GetComponent<BoxCollider>().size = new Vector3(4, 2, 4);
             p.blob = blob.AddComponent<Blob>();
             p.blob.speed = 2;
             p.blob.red = Props.Mat("Red", Color.red);
-            p.blob.goals = new[] { new Vector3(10, 1, 10), new Vector3(-10, 1, 10) }.Select(v => {
+            p.blob.goals = new[] { new Vector3(0, 1, 10), new Vector3(5, 1, 10) }.Select(v => {
                 Transform goal = Props.Obj("Goal", null).transform;
                 goal.position = v;
                 return goal;
@@ -55,8 +56,9 @@ namespace Host {
             Props.Shape("Coffin", null, Color.black).transform.position = new Vector3(-5, 0.5f, 0);
             GameObject.Find("Coffin").tag = "Interact";
             Transform door = Props.Shape("Door", null, new Color(0.4f, 0.3f, 0.2f)).transform;
-            door.position = new Vector3(5, 1, 0);
-            Props.Shape("Button", door, Color.red).tag = "Interact";
+            (door.position, door.localScale) = (new Vector3(5, 1, 0), new Vector3(0.2f, 2, 1));
+            Props.Shape("Button", door, Color.red, true, new Vector3(1, 0.1f, 0.3f)).tag = "Interact";
+            door.Find("Button").localPosition = new Vector3(-0.6f, 0.4f, 0);
             Transform bell = Props.Obj("Doorbell", null).transform;
             bell.position = new Vector3(0, 1, -8);
             GameObject ring = Props.Shape("Bell", bell, Color.yellow);
@@ -66,7 +68,7 @@ namespace Host {
             GameObject.Find("Lantern").GetComponent<BoxCollider>().isTrigger = true;
             GameObject.Find("Lantern").transform.localScale = new Vector3(3, 3, 3);
             GameObject spill = Props.Shape("Blood", null, Color.red);
-            spill.transform.position = new Vector3(-8, 0, 8);
+            spill.transform.position = new Vector3(8, 0, -8);
             spill.transform.localScale = new Vector3(3, 1, 3);
             spill.GetComponent<BoxCollider>().isTrigger = true;
 
@@ -114,8 +116,9 @@ namespace Host {
             Transform t = player.transform;
             return $"  health {ui.Find("Health").GetComponent<Slider>().value:0.##}, prompt: {ui.Find("Prompt").GetComponent<Text>().text.Replace("\n", " | ")}\n" +
                 $"  indicator {ui.Find("Crosshair/Indicator").gameObject.activeSelf}, blood {ui.Find("Blood").gameObject.activeSelf}\n" +
-                $"  player at {t.position}, yaw {t.eulerAngles.y:0.#}, pitch {t.Find("Camera").localEulerAngles.x:0.#}; blob at {blob.transform.position}" +
-                (blob.transform.Find("Blood").gameObject.activeSelf ? $", blood pool {blob.transform.Find("Blood").localScale.x:0.##}" : "");
+                $"  player at {t.position}, yaw {t.eulerAngles.y:0.#}, pitch {t.Find("Camera").localEulerAngles.x:0.#}; blob at {blob.transform.position}, tilt {blob.transform.Find("Blob").eulerAngles.z:0.#}" +
+                (blob.transform.Find("Blood").gameObject.activeSelf ? $", blood pool {blob.transform.Find("Blood").localScale.x:0.##}" : "") +
+                "\n  sounds: " + string.Join(", ", game.sounds.Where(s => s.source && s.source.isPlaying).Select(s => s.name));
         }
     }
 }
