@@ -28,6 +28,7 @@ namespace Host {
             };
             Player player = args.Contains("prototype") ? new Player(Prototype.Build()) : new Player(Scene.Build());
             player.Run(0.02f);
+            player.print = Console.WriteLine;
             Console.WriteLine(player.Screen());
             string line;
             while (!quit && (line = Console.ReadLine()) != null) {
@@ -53,10 +54,22 @@ namespace Host {
             ["heavy"] = "HeavyAttack",
         };
 
+        /// <summary>Where the host prints the loading lines a wait shows.</summary>
+        public Action<string> print;
+
         public Player(Scene scene) { this.scene = scene; }
         public Player(Prototype prototype) { this.prototype = prototype; }
 
-        public void Run(float seconds) => Loop.Run(seconds);
+        /// <summary>Runs frames of 0.02 s; a new loading line goes to print as it appears.</summary>
+        public void Run(float seconds) {
+            UnityEngine.UI.Text text = scene?.meshGen.loadingUI.Find("Text").GetComponent<UnityEngine.UI.Text>();
+            for (int i = Mathf.RoundToInt(seconds / 0.02f); i > 0; i--) {
+                string before = text?.text;
+                Loop.Frame(0.02f);
+                if (print != null && text != null && text.gameObject.activeInHierarchy && text.text != before)
+                    print($"  loading: {text.text.Split('\n')[^1]} (progress {scene.meshGen.loadingUI.Find("Progress").GetComponent<Slider>().value:0.00})");
+            }
+        }
 
         /// <summary>Handles one input line.</summary>
         public void Input(string line) {
@@ -69,6 +82,11 @@ namespace Host {
             else if (cmd == "rebind") {
                 ControlRebind c = scene.game.transform.Find("Controls/" + w[1]).GetComponent<ControlRebind>();
                 if (w[2] == "gamepad") c.RebindGamepad(); else c.RebindMnK();
+            } else if (cmd == "pointer") {
+                GameObject target = scene.game.transform.Find(string.Join(' ', w[1..(release ? ^1 : ^0)])).gameObject;
+                PointerEventData e = new PointerEventData(EventSystem.current);
+                if (release) foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>()) h.OnPointerUp(e);
+                else foreach (IPointerDownHandler h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
             } else if (cmd == "select") EventSystem.current.SetSelectedGameObject(scene.game.transform.Find(line.Trim().Substring(7)).gameObject);
             else if (cmd == "escape") scene.game.Escape(Context(release, 1f, scene.actions.FindAction("Escape")));
             else if (cmd == "submit") {
@@ -114,7 +132,7 @@ namespace Host {
                 for (int i = 1; i <= 3; i++) {
                     Transform slot = ui.Find("Load/Save Slot " + i);
                     sb.AppendLine($"  slot {i}{(slot.GetComponent<Image>().color == Color.red ? " (current)" : "")}: {Text(slot.Find("Text")).Replace("\n", " | ")}"
-                        + (Shown(ui.Find("Load/Delete " + i)) ? " [Delete]" : ""));
+                        + (Shown(ui.Find("Load/Delete " + i)) ? $" [Delete, fill {ui.Find($"Load/Delete {i}/Fill").GetComponent<RectTransform>().sizeDelta.x:0}]" : ""));
                 }
             if (Shown(ui.Find("Settings"))) {
                 Transform c = ui.Find("Settings/Container");

@@ -228,6 +228,7 @@ namespace Host {
             e.headTarget.parent.localPosition = new Vector3(0, 1.8f, 0);
             e.health = Obj("Health", go.transform, typeof(RectTransform), typeof(Slider)).GetComponent<Slider>();
             e.health.transform.localPosition = new Vector3(0, 2.5f, 0);
+            e.health.gameObject.AddComponent<Billboard>();
             PWeapon weapon = id == PEnemy.ARCHER ? PWeapon.SWORD : id == PEnemy.BERSERKER ? PWeapon.AXE : id == PEnemy.DREYGOR ? PWeapon.WARHAMMER : PWeapon.SWORD;
             Transform held = UnityEngine.Object.Instantiate(weapons(weapon), e.rHandSlot).transform;
             held.name = weapons(weapon).name;

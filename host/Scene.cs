@@ -155,6 +155,7 @@ namespace Host {
         void BuildHero() {
             GameObject root = new GameObject("Munu", typeof(CharacterController));
             root.layer = LayerMask.NameToLayer("Player");
+            root.transform.position = new Vector3(500, 50, 500);
             CharacterController controller = root.GetComponent<CharacterController>();
             (controller.center, controller.height, controller.radius) = (Vector3.up, 2f, 0.5f);
             Transform pivot = Props.Obj("Pivot", root.transform).transform;
