@@ -150,6 +150,26 @@ namespace Host {
             return reward;
         }
 
+        /// <summary>The align puzzle, which no flow spawns, as a level designer places it: pillar prefab,
+        /// hidden reward, its sound and the marked align position 40 units in front of the centre.</summary>
+        public static AlignPuzzle AlignPuzzle(Vector3 at, Quaternion rotation) {
+            GameObject go = new GameObject("AlignPuzzle");
+            go.transform.SetPositionAndRotation(at, rotation);
+            Reward(go.transform);
+            Props.Obj("AlignPosition", go.transform).transform.localPosition = new Vector3(0, 2.5f, -40);
+            AlignPuzzle puzzle = go.AddComponent<AlignPuzzle>();
+            (puzzle.pillar, puzzle.rewardSound) = (Props.Prefab("Pillar", Color.gray), Props.Audio(go, "reward"));
+            return puzzle;
+        }
+
+        /// <summary>The anomaly door, which no flow spawns: its Physical child starts hidden.</summary>
+        public static AnomalyDoor AnomalyDoor(Vector3 at) {
+            GameObject go = new GameObject("AnomalyDoor");
+            go.transform.position = at;
+            Props.Shape("Physical", go.transform, Color.magenta).SetActive(false);
+            return go.AddComponent<AnomalyDoor>();
+        }
+
         /// <summary>The hero: the CharacterController root "Munu" with Pivot and camera, the body, and
         /// the Munu object with its slots.</summary>
         void BuildHero() {

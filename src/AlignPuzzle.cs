@@ -41,6 +41,7 @@ public class AlignPuzzle : Waypoint
     {
         cam = Camera.main.transform;
         reward = transform.Find("Reward").gameObject;
+        alignPosition = transform.Find("AlignPosition").position;
         int i = 0;
         // Places a 4 by 4 grid with cells 10 units apart, each jittered by up to 4 units. Cells
         // more than 20 units from the centre are skipped, so at most 16 of the 25 slots are
