@@ -212,8 +212,8 @@ public class BuildingGen : MonoBehaviour {
     }
     public void PlaceEnemies() {
         // find nearest tile on road to first waypoint
-        int startingRoadNode = m.getIndex(roadPoints[0].x, roadPoints[0].z);
-        if (game.save.level > 0) {
+        if (game.save.level > 0 && roadPoints.Count > 0) {
+            int startingRoadNode = m.getIndex(roadPoints[0].x, roadPoints[0].z);
             // One acolyte per 100 road points, plus one more, e.g. 250 points give 3; level 0 gets
             // none.
             for (int i = 0; i <= roadPoints.Count / 100; i++) {

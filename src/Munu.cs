@@ -77,15 +77,15 @@ public class Munu : Character
         // The slot child's name, uppercased, must match a PWeapon enum name. If TryParse fails,
         // the out field is set to the enum's default value.
         if (rHandSlot.childCount > 0)
-            System.Enum.TryParse(rHandSlot.GetChild(0).name.ToUpper(), out game.save.rHandWeapon);
+            System.Enum.TryParse(rHandSlot.GetChild(0).name.Replace("(Clone)", "").ToUpper(), out game.save.rHandWeapon);
         else
             game.save.rHandWeapon = PWeapon.NONE;
         if (lHandSlot.childCount > 0)
-            System.Enum.TryParse(lHandSlot.GetChild(0).name.ToUpper(), out game.save.lHandWeapon);
+            System.Enum.TryParse(lHandSlot.GetChild(0).name.Replace("(Clone)", "").ToUpper(), out game.save.lHandWeapon);
         else
             game.save.lHandWeapon = PWeapon.NONE;
         if (backSlot.childCount > 0)
-            System.Enum.TryParse(backSlot.GetChild(0).name.ToUpper(), out game.save.backWeapon);
+            System.Enum.TryParse(backSlot.GetChild(0).name.Replace("(Clone)", "").ToUpper(), out game.save.backWeapon);
         else
             game.save.backWeapon = PWeapon.NONE;
         game.save.health = health.value;

@@ -64,7 +64,7 @@ public class Tutorial : Waypoint
         switch (step)
         {
             case Step.WALK:
-                if (player && Vector3.Distance(transform.position, playerTransform.position) > 5)
+                if (player && player.movingAllowed && Vector3.Distance(transform.position, playerTransform.position) > 5)
                 {
                     print(transform.position);
                     print(playerTransform.position);
