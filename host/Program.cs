@@ -138,6 +138,10 @@ namespace Host {
             Munu m = scene.munu;
             sb.AppendLine($"  health {m.health.value:0.##}/{m.health.maxValue}" + (Shown(m.herbs.transform) ? $", herbs {m.herbs.value:0.##}/{m.herbs.maxValue}" : "")
                 + $", level {scene.game.save.level}, seed {scene.game.save.seed}, difficulty {scene.game.save.difficulty}");
+            foreach (Enemy e in UnityEngine.Object.FindObjectsOfType<Enemy>()) {
+                float d = Vector3.Distance(e.transform.position, m.character.transform.position);
+                if (d < 50) sb.AppendLine($"  {e.name} {d:0.0} m away at {e.transform.position}: " + (Shown(e.health.transform) ? $"health {e.health.value}/{e.health.maxValue}" : "dead"));
+            }
             string held = string.Join(", ", new[] { m.rHandSlot, m.lHandSlot, m.backSlot }.Select(s => s.name + " " + (s.childCount > 0 ? s.GetChild(0).name : "-")));
             sb.Append($"  hero at {m.character.transform.position}, grounded {m.character.isGrounded}; {held}");
             return sb.ToString();

@@ -210,6 +210,7 @@ namespace Host {
             (body.center, body.height, body.radius) = (Vector3.up, 2f, 0.5f);
             go.AddComponent<Animator>();
             NavMeshAgent agent = go.AddComponent<NavMeshAgent>();
+            agent.stoppingDistance = 0.5f;
             Sounds(go, "footsteps");
             Type type = id switch {
                 PEnemy.ACOLYTE => typeof(Acolyte), PEnemy.BERSERKER => typeof(Berserker), PEnemy.DUELIST => typeof(Duelist),

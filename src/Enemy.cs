@@ -151,9 +151,9 @@ public class Enemy : Character
 
             if (currentGoal >= goals.Count)
                 currentGoal = 0;
-
-            agent.SetDestination(goals[currentGoal]);
         }
+
+        agent.SetDestination(movingAllowed ? goals[currentGoal] : t.position);
 
         TurnTowardsWalkingDirection();
     }
