@@ -50,7 +50,7 @@ public class Castle : Waypoint
         setWaypoint();
         //flatten
         flattenTetragon(m.highestPoint, 80);
-        bGen.castleHeight = highestPoint.y - 1f;
+        bGen.castleHeight = highestPoint.y + 1f;
     }
 
     public void SetTextPos()

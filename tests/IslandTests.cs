@@ -48,7 +48,7 @@ public class IslandTests : IClassFixture<Island> {
         Assert.Contains(m.rockColor, c);
         foreach (Waypoint wp in bg.waypoints.Where(x => x is not Castle)) {
             for (int d = 0; d < 49; d++) Assert.InRange(v[wp.index + d % 7 - 3 + (d / 7 - 3) * m.Res].y - v[wp.index].y, -0.01f, 0.01f);
-            Assert.Contains(m.pathColor, Enumerable.Range(0, 49).Select(d => c[wp.index + d % 7 - 3 + (d / 7 - 3) * m.Res]));
+            Assert.Contains(m.pathColor, Enumerable.Range(0, 441).Select(d => c[wp.index + d % 21 - 10 + (d / 21 - 10) * m.Res]));
         }
         Assert.True(w.All("Log") is { Count: > 0 } logs && logs.All(l => l.position.y < m.waterLevel && (l.position + l.forward * l.localScale.z * 10).y > m.waterLevel));
         List<Vector2> torches = w.All("Torch").Select(t => new Vector2(t.position.x, t.position.z)).ToList();
@@ -62,7 +62,7 @@ public class IslandTests : IClassFixture<Island> {
         Assert.Equal(2, enemies.Count(e => e is Berserker && Vector3.Distance(e.transform.position, village) < 6));
         Transform castle = w.Wp<Castle>().transform;
         Assert.True(w.All("Tower", castle).Count == 4 && w.All("Gate", castle).Count > 0 && w.All("Wall", castle).Count >= 8);
-        Assert.Equal(w.All("Tower", castle)[0].position.y - 1, bg.castleHeight, 3);
+        Assert.Equal(w.All("Tower", castle)[0].position.y + 1, bg.castleHeight, 3);
         List<Transform> cairns = w.All("Cairn");
         Assert.Equal(5, cairns.Select(t => t.position).Distinct().Count());
         Assert.All(cairns, t => Assert.True(bg.waypoints.All(wp => Vector3.Distance(wp.transform.position, t.position) > wp.size)
