@@ -174,6 +174,11 @@ namespace Host {
             munu = model.AddComponent<Munu>();
             Props.CharacterParts(munu, model.transform);
             munu.character = controller;
+            // The right hand bone at chest height; as in the aiming pose, its up axis points ahead,
+            // the way Character turns the held arrow and shoots it.
+            Transform hand = Props.Obj("RightHand", model.transform).transform;
+            (hand.localPosition, hand.localRotation) = (new Vector3(0.3f, 1.3f, 0.3f), Quaternion.Euler(90, 0, 0));
+            munu.rHandSlot.SetParent(hand, false);
             munu.quiver = Props.Obj("Quiver", model.transform);
             munu.rhArmIK = Props.Obj("RHArmIK", model.transform.Find("Rig"), typeof(UnityEngine.Animations.Rigging.TwoBoneIKConstraint))
                 .GetComponent<UnityEngine.Animations.Rigging.TwoBoneIKConstraint>();

@@ -352,8 +352,7 @@ public class Character : Hittable
     {
         Weapon weapon = interactable as Weapon;
 
-        // Pickup only fills an empty right hand.
-        if (weapon != null && rHandSlot.childCount == 0)
+        if (weapon != null)
         {
             EquipWeapon(weapon);
         }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Base for anything that takes damage; Weapon looks it up among the hit root's children.
+/// Base for anything that takes damage; Weapon looks it up on the hit collider and its parents.
 /// </summary>
 public abstract class Hittable : MonoBehaviour {
 

@@ -77,15 +77,15 @@ public class Munu : Character
         // The slot child's name, uppercased, must match a PWeapon enum name. If TryParse fails,
         // the out field is set to the enum's default value.
         if (rHandSlot.childCount > 0)
-            System.Enum.TryParse(rHandSlot.GetChild(0).name.ToUpper(), out game.save.rHandWeapon);
+            System.Enum.TryParse(rHandSlot.GetChild(0).name.Replace("(Clone)", "").ToUpper(), out game.save.rHandWeapon);
         else
             game.save.rHandWeapon = PWeapon.NONE;
         if (lHandSlot.childCount > 0)
-            System.Enum.TryParse(lHandSlot.GetChild(0).name.ToUpper(), out game.save.lHandWeapon);
+            System.Enum.TryParse(lHandSlot.GetChild(0).name.Replace("(Clone)", "").ToUpper(), out game.save.lHandWeapon);
         else
             game.save.lHandWeapon = PWeapon.NONE;
         if (backSlot.childCount > 0)
-            System.Enum.TryParse(backSlot.GetChild(0).name.ToUpper(), out game.save.backWeapon);
+            System.Enum.TryParse(backSlot.GetChild(0).name.Replace("(Clone)", "").ToUpper(), out game.save.backWeapon);
         else
             game.save.backWeapon = PWeapon.NONE;
         game.save.health = health.value;
@@ -125,7 +125,7 @@ public class Munu : Character
         if (game.save.backWeapon > 0)
         {
             Weapon item = Instantiate(game.prefabs.get(game.save.backWeapon)).GetComponent<Weapon>();
-            item.transform.SetParent(lHandSlot);
+            item.transform.SetParent(backSlot);
             item.transform.SetLocalPositionAndRotation(Vector3.zero, Quaternion.identity);
             item.transform.localScale = Vector3.one / 2f;
             item.Interact(transform);
@@ -321,6 +321,7 @@ public class Munu : Character
     {
         if (ctx.performed)
         {
+            FindHittables();
             HeavyAttack();
             
         }
@@ -472,7 +473,7 @@ public class Munu : Character
         herbs.gameObject.SetActive(game.save.herbsLevel > 0);
     }
 
-    private void UnlockQuiver()
+    public void UnlockQuiver()
     {
         quiver.SetActive(true);
     }

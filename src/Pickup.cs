@@ -50,6 +50,19 @@ public class Pickup : Interactable {
         if(effect == Effect.UPGRADE_HERBS) {
             player.UpgradeHerbs();
         }
+        if(effect == Effect.UNLOCK_DODGE) {
+            game.save.dodge = true;
+        }
+        if(effect == Effect.UNLOCK_PARRY) {
+            game.save.parry = true;
+        }
+        if(effect == Effect.UNLOCK_HOLSTER) {
+            game.save.holster = true;
+        }
+        if(effect == Effect.UNLOCK_QUIVER) {
+            game.save.quiver = true;
+            player.UnlockQuiver();
+        }
         Destroy(gameObject);
 
     }

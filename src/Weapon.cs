@@ -47,7 +47,7 @@ public class Weapon : Interactable {
                 layerMask = ~LayerMask.GetMask("Enemy", "Interactable");
             }
             if (Physics.Raycast(t.position, t.forward, out RaycastHit hit, reach, layerMask)) {
-                Hittable victim = hit.transform.root.GetComponentInChildren<Hittable>();
+                Hittable victim = hit.transform.GetComponentInParent<Hittable>();
                 if (victim != null) {
                     character.TransferDamage(victim, damage);
                     // Parenting to the struck collider makes the weapon stick and move with the
