@@ -125,7 +125,7 @@ public class Munu : Character
         if (game.save.backWeapon > 0)
         {
             Weapon item = Instantiate(game.prefabs.get(game.save.backWeapon)).GetComponent<Weapon>();
-            item.transform.SetParent(lHandSlot);
+            item.transform.SetParent(backSlot);
             item.transform.SetLocalPositionAndRotation(Vector3.zero, Quaternion.identity);
             item.transform.localScale = Vector3.one / 2f;
             item.Interact(transform);
@@ -321,6 +321,7 @@ public class Munu : Character
     {
         if (ctx.performed)
         {
+            FindHittables();
             HeavyAttack();
             
         }
@@ -472,7 +473,7 @@ public class Munu : Character
         herbs.gameObject.SetActive(game.save.herbsLevel > 0);
     }
 
-    private void UnlockQuiver()
+    public void UnlockQuiver()
     {
         quiver.SetActive(true);
     }
