@@ -4,21 +4,16 @@ using System;
 
 namespace UnityEngine.AI {
     public class NavMeshAgent : Behaviour {
-        public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, stoppingDistance, baseOffset;
-        public bool updateRotation = true, updatePosition = true, autoBraking = true;
+        public float speed = 3.5f, angularSpeed = 120f, stoppingDistance, baseOffset;
+        public bool updateRotation = true, updatePosition = true;
         // The path is run-time state: a copy made by Instantiate starts without one, as in Unity.
         [NonSerialized] Vector3 destinationValue, velocityValue;
-        [NonSerialized] bool hasPathValue, stopped;
+        [NonSerialized] bool hasPathValue;
         [NonSerialized] int markedAt = int.MinValue / 2;
 
         public Vector3 destination { get => hasPathValue ? destinationValue : transform.position; set => SetDestination(value); }
         public bool SetDestination(Vector3 target) { destinationValue = target; hasPathValue = true; return true; }
-        public bool hasPath => hasPathValue;
-        public bool pathPending => false;
-        public bool isOnNavMesh => true;
-        public bool isStopped { get => stopped; set { stopped = value; if (value) velocityValue = Vector3.zero; } }
         public Vector3 velocity { get => velocityValue; set => velocityValue = value; }
-        public float remainingDistance => hasPathValue ? Flat(destinationValue - transform.position).magnitude : 0f;
         public void ResetPath() { hasPathValue = false; velocityValue = Vector3.zero; }
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; ResetPath(); return true; }
 
@@ -26,7 +21,7 @@ namespace UnityEngine.AI {
 
         /// <summary>One fixed step straight toward the destination, kept on the static ground below.</summary>
         internal void Step(float dt) {
-            if (!enabled || !owner.activeInHierarchy || !hasPathValue || stopped || !updatePosition) { velocityValue = Vector3.zero; return; }
+            if (!enabled || !owner.activeInHierarchy || !hasPathValue || !updatePosition) { velocityValue = Vector3.zero; return; }
             Transform t = transform;
             Vector3 pos = t.position, to = Flat(destinationValue - pos);
             float dist = to.magnitude, step = Math.Min(speed * dt, dist - stoppingDistance);

@@ -19,10 +19,7 @@ namespace UnityEngine.EventSystems {
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
     }
     public class PointerEventData : BaseEventData {
-        public enum InputButton { Left, Right, Middle }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position;
-        public InputButton button;
     }
 
     public interface IEventSystemHandler { }

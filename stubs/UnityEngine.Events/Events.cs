@@ -10,8 +10,6 @@ namespace UnityEngine.Events {
         /// <summary>Runtime listeners; Unity does not serialize these, so a copy starts without them.</summary>
         [NonSerialized] List<UnityAction> calls;
         public void AddListener(UnityAction call) => (calls ??= new List<UnityAction>()).Add(call);
-        public void RemoveListener(UnityAction call) => calls?.Remove(call);
-        public void RemoveAllListeners() => calls?.Clear();
         public void Invoke() {
             if (calls == null) return;
             foreach (UnityAction call in calls.ToArray()) call();

@@ -20,9 +20,7 @@ namespace UnityEngine {
 
 namespace UnityEngine.UI {
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour {
-        public bool interactable = true;
-    }
+    public class Selectable : UIBehaviour { }
     public class Button : Selectable { }
 
     public class Toggle : Selectable {
@@ -30,18 +28,12 @@ namespace UnityEngine.UI {
     }
 
     public class Slider : Selectable {
-        float minValueValue, maxValueValue = 1, valueValue;
-        bool wholeNumbersValue;
-        public float minValue { get => minValueValue; set { minValueValue = value; this.value = valueValue; } }
+        float maxValueValue = 1, valueValue;
         public float maxValue { get => maxValueValue; set { maxValueValue = value; this.value = valueValue; } }
-        public bool wholeNumbers { get => wholeNumbersValue; set { wholeNumbersValue = value; this.value = valueValue; } }
-        /// <summary>Clamped to minValue..maxValue and rounded when wholeNumbers, as Unity's Slider does.</summary>
+        /// <summary>Clamped to 0..maxValue, as Unity's Slider does with its default minValue.</summary>
         public float value {
-            get => wholeNumbersValue ? Mathf.Round(valueValue) : valueValue;
-            set {
-                float v = Mathf.Clamp(value, minValueValue, maxValueValue);
-                valueValue = wholeNumbersValue ? Mathf.Round(v) : v;
-            }
+            get => valueValue;
+            set => valueValue = Mathf.Clamp(value, 0f, maxValueValue);
         }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's audio: AudioSource keeps its playing state against game time, AudioClip its
-// length; no sound is output. UnityEngine.Audio holds the mixer types the scripts import.
+// length; no sound is output. UnityEngine.Audio holds a mixer type, so the scripts' import of it resolves.
 namespace UnityEngine {
     public sealed class AudioClip : Object {
         internal AudioClip() { }
@@ -15,28 +15,25 @@ namespace UnityEngine {
     public class AudioSource : Behaviour {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool loop, playOnAwake = true;
-        [System.NonSerialized] bool playing, paused;
-        [System.NonSerialized] float startedAt, pausedAt;
+        public bool loop;
+        [System.NonSerialized] bool playing;
+        [System.NonSerialized] float startedAt;
 
         /// <summary>True from Play until Stop, or until a non-looping clip's length (over pitch) of
         /// game time has passed.</summary>
         public bool isPlaying {
             get {
-                if (!playing || paused) return false;
+                if (!playing) return false;
                 if (loop || clip is null || clip.length <= 0 || pitch == 0) return true;
                 if (Time.time - startedAt < clip.length / System.Math.Abs(pitch)) return true;
                 return playing = false;
             }
         }
-        public void Play() { playing = true; paused = false; startedAt = Time.time; }
-        public void Stop() { playing = paused = false; }
-        public void Pause() { if (isPlaying) { paused = true; pausedAt = Time.time; } }
-        public void UnPause() { if (paused) { paused = false; startedAt += Time.time - pausedAt; } }
+        public void Play() { playing = true; startedAt = Time.time; }
+        public void Stop() { playing = false; }
     }
 }
 
 namespace UnityEngine.Audio {
     public class AudioMixer : Object { }
-    public class AudioMixerGroup : Object { }
 }

@@ -75,7 +75,6 @@ namespace UnityEngine {
                 Debug.LogException(e.InnerException);
             }
         }
-        internal static bool Has(Component target, string name) => Method(target.GetType(), name) != null;
 
         internal static void Awaken(Component c) {
             if (loading) return;
@@ -148,7 +147,6 @@ namespace UnityEngine {
         internal static void AddInvoke(MonoBehaviour mb, string method, float time) => invokes.Add((mb, method, Time.time + time));
         internal static void CancelInvokes(MonoBehaviour mb, string method) =>
             invokes.RemoveAll(i => ReferenceEquals(i.target, mb) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) => invokes.Any(i => ReferenceEquals(i.target, mb) && i.method == method);
 
         static void RunInvokes() {
             foreach (var due in invokes.Where(i => i.at <= Time.time).OrderBy(i => i.at).ToList()) {

@@ -12,7 +12,6 @@ namespace UnityEngine.Rendering {
 namespace UnityEngine {
     public struct CombineInstance {
         public Mesh mesh;
-        public int subMeshIndex;
         public Matrix4x4 transform;
     }
 
@@ -42,7 +41,6 @@ namespace UnityEngine {
         public Color[] colors { get => (Color[])cols.Clone(); set => cols = Copy(value); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = Copy(value); }
         public int vertexCount => verts.Length;
-        public int subMeshCount => 1;
         public Bounds bounds { get => boundsValue; set => boundsValue = value; }
 
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
@@ -60,8 +58,6 @@ namespace UnityEngine {
             boundsValue = default;
         }
         public void MarkDynamic() { }
-        public void RecalculateTangents() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
 
         public void RecalculateBounds() {
             if (verts.Length == 0) { boundsValue = default; return; }
@@ -275,15 +271,12 @@ namespace UnityEngine {
     public class Renderer : Component {
         Material[] mats = new Material[0];
         [NonSerialized] bool instanced;
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial {
             get => mats.Length > 0 ? mats[0] : null;
             set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; instanced = false; }
         }
-        public Material[] sharedMaterials { get => (Material[])mats.Clone(); set { mats = (Material[])value.Clone(); instanced = false; } }
         /// <summary>As in Unity, the first read gives this renderer its own copies of the shared materials.</summary>
         public Material material { get { Instance(); return sharedMaterial; } set { sharedMaterial = value; instanced = true; } }
-        public Material[] materials { get { Instance(); return (Material[])mats.Clone(); } set { mats = (Material[])value.Clone(); instanced = true; } }
         void Instance() {
             if (instanced) return;
             instanced = true;
@@ -313,28 +306,18 @@ namespace UnityEngine {
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public bool HasProperty(string name) => props.ContainsKey(name);
         public void SetColor(string name, Color value) => props[name] = value;
         public Color GetColor(string name) => props.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
-        public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => props.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public void SetInt(string name, int value) => props[name] = value;
-        public int GetInt(string name) => props.TryGetValue(name, out object v) && v is int i ? i : 0;
         public void SetTexture(string name, Texture value) => props[name] = value;
         public Texture GetTexture(string name) => props.TryGetValue(name, out object v) ? v as Texture : null;
 
         internal override Object CloneAsset() => new Material(this) { name = name + "(Clone)" };
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-
     public class Texture : Object {
         internal int w, h;
         public virtual int width { get => w; set => w = value; }
         public virtual int height { get => h; set => h = value; }
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode;
     }
 
     public class Texture2D : Texture {
@@ -342,16 +325,7 @@ namespace UnityEngine {
         internal Texture2D() : this(1, 1) { }
         public Texture2D(int width, int height) { w = width; h = height; pixels = new Color[w * h]; }
 
-        int Index(int x, int y) {
-            if (wrapMode == TextureWrapMode.Clamp) { x = Mathf.Clamp(x, 0, w - 1); y = Mathf.Clamp(y, 0, h - 1); }
-            else { x = ((x % w) + w) % w; y = ((y % h) + h) % h; }
-            return y * w + x;
-        }
-        public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        public Color32[] GetPixels32() => Array.ConvertAll(pixels, c => (Color32)c);
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 

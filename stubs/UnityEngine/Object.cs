@@ -11,7 +11,6 @@ namespace UnityEngine {
         string objectName = "";
         internal bool destroyed;
         public virtual string name { get => objectName; set => objectName = value; }
-        public int GetInstanceID() => RuntimeHelpersId(this);
         static int RuntimeHelpersId(object o) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(o);
 
         static bool IsNull(Object o) => o is null || o.destroyed;
@@ -53,7 +52,6 @@ namespace UnityEngine {
             Loop.DestroyLater(obj, t);
         }
         public static void DestroyImmediate(Object obj) => Loop.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
@@ -87,10 +85,8 @@ namespace UnityEngine {
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value) {
             if (value == activeSelfValue || destroyed) return;
@@ -137,8 +133,6 @@ namespace UnityEngine {
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
 
         /// <summary>Finds an active object by name, or by path "a/b" from a root.</summary>
         public static GameObject Find(string name) {
@@ -151,7 +145,6 @@ namespace UnityEngine {
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => Loop.Objects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
     }
 
     public class Component : Object {
@@ -162,12 +155,9 @@ namespace UnityEngine {
         public string tag { get => owner.tag; set => owner.tag = value; }
         public bool CompareTag(string t) => owner.tag == t;
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component {
@@ -181,7 +171,6 @@ namespace UnityEngine {
                     Loop.Call(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => enabledValue && owner.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour {
@@ -190,9 +179,7 @@ namespace UnityEngine {
         public void Invoke(string methodName, float time) => Loop.AddInvoke(this, methodName, time);
         public void CancelInvoke() => Loop.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => Loop.CancelInvokes(this, methodName);
-        public bool IsInvoking(string methodName) => Loop.IsInvoking(this, methodName);
         public Coroutine StartCoroutine(IEnumerator routine) => Loop.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
         public void StopAllCoroutines() => Loop.StopCoroutines(this);
     }
 
@@ -217,8 +204,6 @@ namespace UnityEngine {
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -18,7 +18,6 @@ namespace UnityEngine {
         public static float fixedTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
 
         internal static void Reset() {
@@ -42,7 +41,6 @@ namespace UnityEngine {
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-data");
         public static string version => "0.1";
         public static int targetFrameRate = -1;
-        public static bool isPlaying => true;
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         public static event Action quitting;
@@ -55,9 +53,7 @@ namespace UnityEngine {
         public static void LogWarning(object message) => Application.Log(message?.ToString() ?? "Null", LogType.Warning);
         public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", LogType.Error);
         public static void LogException(Exception e) => Application.Log(e.ToString(), LogType.Exception);
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
     /// <summary>Loads assets from the Resources folder copied beside the game's assembly.</summary>
@@ -104,19 +100,13 @@ namespace UnityEngine {
     public struct LayerMask {
         /// <summary>Unity's built-in layers, then the project's own from index 6.</summary>
         static readonly string[] layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Player", "Interactable", "Enemy", "Ground" };
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string name) => Array.IndexOf(layers, name);
-        public static string LayerToName(int layer) => layer >= 0 && layer < layers.Length ? layers[layer] : "";
         public static int GetMask(params string[] names) {
             int mask = 0;
             foreach (string n in names) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
             return mask;
         }
     }
-
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
     public static class Screen {
         public static int width = 1920, height = 1080;
@@ -142,7 +132,6 @@ namespace UnityEngine {
     public enum CursorLockMode { None, Locked, Confined }
     public static class Cursor {
         public static CursorLockMode lockState;
-        public static bool visible = true;
     }
 
     public class Camera : Behaviour {
@@ -162,14 +151,11 @@ namespace UnityEngine {
     public class Light : Behaviour {
         public LightShadows shadows;
         public Rendering.LightShadowResolution shadowResolution;
-        public float intensity = 1;
-        public Color color = Color.white;
     }
 
     public struct Ray {
         public Vector3 origin, direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) => origin + direction * d;
     }
 }
 

@@ -50,7 +50,6 @@ namespace UnityEngine {
         public Transform root => parentValue == null ? this : parentValue.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.children.IndexOf(this);
         public bool IsChildOf(Transform other) => this == other || (parentValue != null && parentValue.IsChildOf(other));
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
@@ -99,8 +98,6 @@ namespace UnityEngine {
 
         public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
 
-        public void Translate(Vector3 translation) => position += rotation * translation;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
         /// <summary>Rotates in local space, as Unity's default Space.Self.</summary>
         public void Rotate(float x, float y, float z) => localRotation = localRotationValue * Quaternion.Euler(x, y, z);
@@ -117,9 +114,6 @@ namespace UnityEngine {
             if (dir.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(dir, worldUp);
         }
 
-        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         internal IEnumerable<Transform> SelfAndDescendants() {
@@ -142,7 +136,7 @@ namespace UnityEngine {
                 if (includeInactive || t.gameObject.activeInHierarchy) found.AddRange(t.gameObject.GetComponents<T>());
             return found.ToArray();
         }
-        public new T GetComponentInParent<T>() {
+        public T GetComponentInParent<T>() {
             for (Transform t = this; t != null; t = t.parentValue) {
                 T c = t.gameObject.GetComponent<T>();
                 if (c != null) return c;
