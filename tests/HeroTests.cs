@@ -47,7 +47,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
         p.Run(0.2f);
     }
 
-    static Vector3 Flat(Vector3 v) => Vector3.ProjectOnPlane(v, Vector3.up).normalized;
+    static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z).normalized;
     Vector3 Hero => m.character.transform.position;
     Vector3 Ahead => Flat(m.transform.forward);
     Vector3 Cam => Flat(p.scene.camera.transform.forward);
