@@ -139,11 +139,6 @@ namespace UnityEngine {
             }
         }
 
-        /// <summary>Runs frames of 0.02 s until seconds of real time have passed.</summary>
-        public static void Run(float seconds, float dt = 0.02f) {
-            for (int i = 0, n = Mathf.RoundToInt(seconds / dt); i < n; i++) Frame(dt);
-        }
-
         internal static void AddInvoke(MonoBehaviour mb, string method, float time) => invokes.Add((mb, method, Time.time + time));
         internal static void CancelInvokes(MonoBehaviour mb, string method) =>
             invokes.RemoveAll(i => ReferenceEquals(i.target, mb) && (method == null || i.method == method));

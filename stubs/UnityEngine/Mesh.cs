@@ -337,7 +337,6 @@ namespace UnityEngine {
         }
     }
 
-    public enum GradientMode { Blend, Fixed }
     [Serializable] public struct GradientColorKey {
         public Color color; public float time;
         public GradientColorKey(Color col, float time) { color = col; this.time = time; }
@@ -350,7 +349,6 @@ namespace UnityEngine {
     [Serializable] public class Gradient {
         GradientColorKey[] colorKeyArray = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] alphaKeyArray = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public GradientMode mode;
 
         /// <summary>Keys are kept sorted by time, as Unity does.</summary>
         public GradientColorKey[] colorKeys {
@@ -363,35 +361,21 @@ namespace UnityEngine {
         }
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
-        /// <summary>Linear between the keys around time (clamped to 0..1); Fixed mode takes the next key's value.</summary>
+        /// <summary>Linear between the keys around time (clamped to 0..1), colours and alpha alike.</summary>
         public Color Evaluate(float time) {
             time = Mathf.Clamp01(time);
-            Color c = Color.white;
-            float a = 1f;
-            GradientColorKey[] ck = colorKeyArray;
-            if (ck.Length > 0) {
-                if (time <= ck[0].time) c = ck[0].color;
-                else if (time >= ck[ck.Length - 1].time) c = ck[ck.Length - 1].color;
-                else {
-                    int i = 0;
-                    while (ck[i + 1].time < time) i++;
-                    c = mode == GradientMode.Fixed ? ck[i + 1].color
-                        : Color.Lerp(ck[i].color, ck[i + 1].color, (time - ck[i].time) / (ck[i + 1].time - ck[i].time));
-                }
-            }
-            GradientAlphaKey[] ak = alphaKeyArray;
-            if (ak.Length > 0) {
-                if (time <= ak[0].time) a = ak[0].alpha;
-                else if (time >= ak[ak.Length - 1].time) a = ak[ak.Length - 1].alpha;
-                else {
-                    int i = 0;
-                    while (ak[i + 1].time < time) i++;
-                    a = mode == GradientMode.Fixed ? ak[i + 1].alpha
-                        : Mathf.Lerp(ak[i].alpha, ak[i + 1].alpha, (time - ak[i].time) / (ak[i + 1].time - ak[i].time));
-                }
-            }
-            c.a = a;
+            Color c = Blend(colorKeyArray, k => k.time, k => k.color, Color.Lerp, Color.white, time);
+            c.a = Blend(alphaKeyArray, k => k.time, k => k.alpha, Mathf.Lerp, 1f, time);
             return c;
+        }
+
+        static V Blend<K, V>(K[] keys, Func<K, float> at, Func<K, V> value, Func<V, V, float, V> lerp, V none, float time) {
+            if (keys.Length == 0) return none;
+            if (time <= at(keys[0])) return value(keys[0]);
+            if (time >= at(keys[^1])) return value(keys[^1]);
+            int i = 0;
+            while (at(keys[i + 1]) < time) i++;
+            return lerp(value(keys[i]), value(keys[i + 1]), (time - at(keys[i])) / (at(keys[i + 1]) - at(keys[i])));
         }
     }
 }
