@@ -155,9 +155,6 @@ namespace Host {
             if (Shown(ui.Find("FPS"))) sb.AppendLine("  fps: " + Text(ui.Find("FPS")));
             Munu m = scene.munu;
             if (Shown(ui.Find("Crosshair"))) sb.AppendLine("  crosshair");
-            foreach (Enemy e in UnityEngine.Object.FindObjectsOfType<Enemy>())
-                if (Shown(e.health.transform) && Vector3.Distance(e.transform.position, m.transform.position) < 30)
-                    sb.AppendLine($"  {e.name} health bar {e.health.value:0.##}/{e.health.maxValue} at {e.transform.position}");
             if (scene.game.save.raven) sb.AppendLine($"  raven at {scene.raven.transform.position}");
             sb.AppendLine($"  health {m.health.value:0.##}/{m.health.maxValue}" + (Shown(m.herbs.transform) ? $", herbs {m.herbs.value:0.##}/{m.herbs.maxValue}" : "")
                 + $", level {scene.game.save.level}, seed {scene.game.save.seed}, difficulty {scene.game.save.difficulty}");

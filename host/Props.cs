@@ -45,6 +45,9 @@ namespace Host {
             return go;
         }
 
+        /// <summary>An enum value as a prefab name: STICK gives "Stick".</summary>
+        static string Title(Enum id) => id.ToString().Substring(0, 1) + id.ToString().Substring(1).ToLower();
+
         public static Material Mat(string name, Color color) => new Material(Shader.Find("Standard")) { name = name, color = color };
 
         /// <summary>A visible box: MeshFilter and MeshRenderer, optionally a BoxCollider.</summary>
@@ -79,7 +82,7 @@ namespace Host {
         static GameObject FirLike<T>(string name, Color bark) where T : MonoBehaviour {
             GameObject fir = Prefab(name, bark, false);
             fir.AddComponent<Rigidbody>().isKinematic = true;
-            Shape("Trunk", fir.transform, bark).GetComponent<Collider>();
+            Shape("Trunk", fir.transform, bark);
             for (int i = 0; i < 3; i++) Shape("branchesLOD" + i, fir.transform, new Color(0.1f, 0.3f, 0.1f), false);
             fir.transform.Find("branchesLOD2").gameObject.AddComponent<MeshCollider>();
             fir.transform.Find("branchesLOD0").gameObject.AddComponent<Rigidbody>().isKinematic = true;
@@ -169,7 +172,7 @@ namespace Host {
                 PWeapon.SHIELD => (WeaponType.SHIELD, 2, 2f, 0.2f, 0.4f, 0.3f),
                 _ => (WeaponType.ARROW, 10, 2f, 0.1f, 0.1f, 1.5f),
             };
-            string name = id.ToString().Substring(0, 1) + id.ToString().Substring(1).ToLower();
+            string name = Title(id);
             GameObject go = Prefab(name, new Color(0.5f, 0.4f, 0.3f));
             go.layer = LayerMask.NameToLayer("Interactable");
             go.AddComponent<Rigidbody>();
@@ -204,7 +207,7 @@ namespace Host {
         /// <summary>An enemy of a PEnemy type: agent, collider on the Enemy layer, eye, head target,
         /// health bar, slots with its weapon.</summary>
         public static GameObject Enemy(PEnemy id, Func<PWeapon, GameObject> weapons) {
-            GameObject go = Prefab(id.ToString().Substring(0, 1) + id.ToString().Substring(1).ToLower(), new Color(0.3f, 0.1f, 0.1f), false);
+            GameObject go = Prefab(Title(id), new Color(0.3f, 0.1f, 0.1f), false);
             go.layer = LayerMask.NameToLayer("Enemy");
             CapsuleCollider body = go.AddComponent<CapsuleCollider>();
             (body.center, body.height, body.radius) = (Vector3.up, 2f, 0.5f);

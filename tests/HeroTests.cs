@@ -41,9 +41,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     void Place(Vector3 at) {
-        m.character.enabled = false;
-        m.character.transform.position = at;
-        m.character.enabled = true;
+        World.Place(p, at);
         p.Run(0.2f);
     }
 

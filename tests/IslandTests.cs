@@ -19,7 +19,7 @@ public class Island {
     public List<Transform> All(string name, Transform parent = null) =>
         (parent ?? bg.vegetation.transform).Cast<Transform>().Where(t => t.name == name + "(Clone)").ToList();
     public bool Near(Transform t) => (t.position - bg.waypoints[0].transform.position) is var d && Mathf.Abs(d.x) < 101 && Mathf.Abs(d.z) < 101;
-    public void Teleport(Vector3 at) { CharacterController c = p.scene.munu.character; c.enabled = false; c.transform.position = at; c.enabled = true; }
+    public void Teleport(Vector3 at) => World.Place(p, at);
     /// <summary>Turns the camera along dir by one Look input.</summary>
     public void Face(Vector3 dir) {
         Vector3 f = Camera.main.transform.forward; float s = p.scene.game.settings.lookSens;

@@ -142,9 +142,7 @@ public class MenuTests : IClassFixture<Level2Start> {
         Light light = torch.GetComponent<Light>();
         Vector3 start = hero.position;
         foreach ((float d, string state) in new[] { (150f, "False"), (75f, "True None"), (35f, "True Hard Low"), (10f, "True Hard High"), (0f, "") }) {
-            s.munu.character.enabled = false;
-            hero.position = d > 0 ? torch.position + Vector3.forward * d : start;
-            s.munu.character.enabled = true;
+            World.Place(p, d > 0 ? torch.position + Vector3.forward * d : start);
             p.Run(0.02f);
             Assert.StartsWith(state, $"{light.enabled} {light.shadows} {light.shadowResolution}");
         }

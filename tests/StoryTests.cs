@@ -11,10 +11,7 @@ using Xunit;
 static class Story {
     /// <summary>Stands the hero at a spot as BuildingGen.PlacePlayer does, then lets a little time pass.</summary>
     public static void Place(Player p, Vector3 spot) {
-        CharacterController c = p.scene.munu.character;
-        c.enabled = false;
-        c.transform.position = spot;
-        c.enabled = true;
+        World.Place(p, spot);
         p.Run(0.3f);
     }
 

@@ -23,6 +23,14 @@ public static class World {
     public static void Slot(int seed, int level = 0, float difficulty = 1) =>
         File.WriteAllText(Path.Combine(Data, "save0.json"), JsonUtility.ToJson(new SaveData { seed = seed, level = level, difficulty = difficulty }));
 
+    /// <summary>Stands the hero at a spot as BuildingGen.PlacePlayer does.</summary>
+    public static void Place(Player p, Vector3 at) {
+        CharacterController c = p.scene.munu.character;
+        c.enabled = false;
+        c.transform.position = at;
+        c.enabled = true;
+    }
+
     /// <summary>Builds the host's scene and runs it until the island is built and the loading screen is gone.</summary>
     public static Player Start(bool clean = true, float maxSeconds = 60) {
         if (clean) Clean();
