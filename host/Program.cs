@@ -18,6 +18,15 @@ namespace Host {
         public static int Main(string[] args) {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            if (args.Contains("--music")) {
+                // The editor's generate tick: the flag set, then OnValidate, which writes the file and clears it.
+                Directory.CreateDirectory("Assets/Sounds");
+                Music music = new GameObject("Music").AddComponent<Music>();
+                music.generate = true;
+                typeof(Music).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(music, null);
+                Console.WriteLine("written: " + Path.GetFullPath("Assets/Sounds/output1.wav"));
+                return 0;
+            }
             for (int i = 0; i + 1 < args.Length; i++)
                 if (args[i] == "--data") Application.persistentDataPath = Path.GetFullPath(args[i + 1]);
             Directory.CreateDirectory(Application.persistentDataPath);
