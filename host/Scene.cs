@@ -229,9 +229,9 @@ namespace Host {
             buildingGen.castleHeight = 1000;
             meshGen.surface = terrain.AddComponent<NavMeshSurface>();
             meshGen.player = munu;
-            (meshGen.Res, meshGen.Size) = (1000, 1000);
+            (meshGen.Res, meshGen.Size) = (2000, 1000);
             (meshGen.sandLevel, meshGen.waterLevel, meshGen.grassLevel, meshGen.stoneLevel) = (17, 16, 22, 45);
-            meshGen.rockThreshold = 4f;
+            meshGen.rockThreshold = 2f;
             meshGen.rockColor = new Color(0.45f, 0.43f, 0.4f);
             meshGen.pathColor = new Color(0.55f, 0.45f, 0.3f);
             meshGen.gradient = new Gradient();

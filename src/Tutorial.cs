@@ -15,8 +15,8 @@ public class Tutorial : Waypoint
 
     public override void Setup(Vector2 wpSearchCenter)
     {
-        // Snaps the search centre to the 10-unit road grid.
-        index = m.getIndex(Mathf.Round(wpSearchCenter.x / (float)10) * 10, Mathf.Round(wpSearchCenter.y / (float)10) * 10);
+        // Snaps the search centre to a 5-unit grid.
+        index = m.getIndex(Mathf.Round(wpSearchCenter.x / (float)5) * 5, Mathf.Round(wpSearchCenter.y / (float)5) * 5);
         transform.position = m.verts[index];
     }
 

@@ -55,8 +55,8 @@ public class Waypoint : MonoBehaviour
                 index = currentIndex;
             }
         }
-        // alter index so it matches the road grid, whose nodes are 10 vertices apart
-        index = m.getIndex(Mathf.Round(m.verts[index].x / 10) * 10, Mathf.Round(m.verts[index].z / 10) * 10);
+        // alter index so it matches the grid
+        index = m.getIndex(Mathf.Round(m.verts[index].x / 5) * 5, Mathf.Round(m.verts[index].z / 5) * 5);
         transform.position = m.verts[index];
         // Flattens after snapping, so the levelled area is centred on the final grid vertex.
         m.FlattenArea(index, size);

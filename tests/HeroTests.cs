@@ -147,10 +147,13 @@ public class HeroTests : IClassFixture<HeroIsland> {
         Lines("wait 1");
         Assert.Equal(6, front.health.value);
         Enemy fresh = Foe(Ahead * 2);
+        // the heavy attack also kills front, which drops its sword
+        i.Spawned.Add(front.rHandSlot.GetChild(0).gameObject);
         Lines("wait 0.1", "heavy", "wait 0.4");
         Assert.Equal(24, fresh.health.value);
         Weapon sword = m.rHandSlot.GetComponentInChildren<Weapon>();
         Lines("wait 1", "drop", "wait 0.4");
+        i.Spawned.Add(sword.gameObject);
         Assert.Equal(p.scene.buildingGen.vegetation.transform, sword.transform.parent);
         Assert.True(sword.GetComponent<Rigidbody>() && sword.GetComponent<Collider>().enabled);
     }

@@ -7,11 +7,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>A level-2 island (seed 17 has roads, log bridges and rock), built once per test class.</summary>
+/// <summary>A level-2 island (seed 214 has roads, log bridges and rock), built once per test class.</summary>
 public class Island {
     public readonly Player p = Start();
     public readonly int grass, nearGrass;
-    static Player Start() { World.Clean(); World.Slot(17, 2, 1); return World.Start(false); }
+    static Player Start() { World.Clean(); World.Slot(214, 2, 1); return World.Start(false); }
     public Island() => (grass, nearGrass) = (All("Grass").Count, All("Grass").Count(Near));
     public BuildingGen bg => p.scene.buildingGen;
     public MeshGenerator m => p.scene.meshGen;

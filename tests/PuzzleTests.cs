@@ -33,8 +33,8 @@ public class PuzzleTests : IClassFixture<Island> {
             int c = At(), q = (c + 1) % 7;
             Vector3 mid = Vector3.Scale(peds[c].position + peds[q].position - 2 * a.transform.position, new Vector3(1, 0, 1)).normalized;
             w.Face(-mid);
-            w.Teleport(a.transform.position + mid * 10 + Vector3.up * 0.5f);
-            w.Face(Vector3.Slerp(-mid, peds[c].position - a.transform.position - mid * 16, 0.15f));
+            w.Teleport(a.transform.position + mid * 9 + Vector3.up * 0.5f);
+            w.Face(Vector3.Slerp(-mid, peds[c].position - a.transform.position - mid * 15, 0.15f));
             w.p.Run(0.2f);
             Assert.Equal(c, At());
             w.Face(-mid);

@@ -33,7 +33,7 @@ public class StartTests : IClassFixture<FreshStart> {
         while (Shown(s, "Loading")) { shown = progress.value; p.Run(0.02f); }
         Assert.Equal(1, shown);
         Assert.True(f.heights.SequenceEqual(s.meshGen.verts));
-        Assert.Equal(1000 * 1000, s.meshGen.GetComponent<MeshFilter>().mesh.vertexCount);
+        Assert.Equal(2000 * 2000, s.meshGen.GetComponent<MeshFilter>().mesh.vertexCount);
         Assert.Equal(Flows.Demo[0].Select(w => w + "(Clone)"), s.buildingGen.waypoints.Select(w => w.name));
         Vector3 first = s.buildingGen.waypoints[0].transform.position;
         Transform hero = s.munu.character.transform;
