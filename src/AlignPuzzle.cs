@@ -65,13 +65,13 @@ public class AlignPuzzle : Waypoint
     void checkSolved()
     {
         // Solved when the camera is within 5 units of alignPosition and looks within 5 degrees of
-        // the direction toward the puzzle centre.
+        // the direction toward the puzzle centre; the reward shows and sounds once.
         bool hit = Vector3.Distance(alignPosition, cam.position) < 5;
         print("align dir" + (transform.position - alignPosition));
         print("cam" + cam.forward);
         print("angle" + Vector3.Angle(transform.position - alignPosition, cam.forward));
         bool aligned = Vector3.Angle(transform.position - alignPosition, cam.forward) < 5;
-        if (hit && aligned)
+        if (hit && aligned && !reward.activeSelf)
         {
             reward.SetActive(true);
             rewardSound.Play();

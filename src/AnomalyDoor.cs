@@ -25,6 +25,7 @@ public class AnomalyDoor : MonoBehaviour {
         } else {
             // Leaving view hides it only once the anomaly is unlocked in the save.
             if(inView && game.save.anomaly) {
+                CancelInvoke("Show");
                 Hide();
             }
             inView = false;

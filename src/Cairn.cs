@@ -25,9 +25,8 @@ public class Cairn : Hittable
         game = FindObjectOfType<GameStatus>();
     }
     void Generate(){        
-        for(int n = 0; n < transform.childCount; n++){            
+        for(int n = transform.childCount - 1; n >= 0; n--){            
             Object.DestroyImmediate(transform.GetChild(n).gameObject);
-            Object.Destroy(transform.GetChild(n).gameObject);
         }
         // Between 6 and 9 pebbles, since the upper bound of the int range is exclusive.
         int num = Random.Range(6,10);

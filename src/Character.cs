@@ -62,8 +62,8 @@ public class Character : Hittable
         print(elapsedS + " " + (weapon.getAttackTime() - chainAttackTolerance));
 
         // A first swing needs movingAllowed; swings two and three chain only near the end of the
-        // previous one, so at most three are chained.
-        if ((attackState == 0 && movingAllowed) || (attackState < 3 && elapsedS > weapon.getAttackTime() - chainAttackTolerance))
+        // previous one, before it ends, so at most three are chained.
+        if ((attackState == 0 && movingAllowed) || (attackState > 0 && attackState < 3 && elapsedS > weapon.getAttackTime() - chainAttackTolerance && elapsedS < weapon.getAttackTime()))
         {
             movingAllowed = false;
             attackState++;
@@ -197,6 +197,9 @@ public class Character : Hittable
             return;
 
         Weapon right = rHandSlot.GetComponentInChildren<Weapon>();
+
+        if (right == null || (right.type != WeaponType.ARROW && !game.save.throwWeapon))
+            return;
 
         // The arrow must leave the hand before launch; DropWeapon prefers the right-hand item, so
         // the arrow is what is dropped.
@@ -334,6 +337,8 @@ public class Character : Hittable
 
         if (right)
         {
+            spearArmIK.weight = 0;
+            claymoreArmIK.weight = 0;
             right.parent = backSlot;
             right.localPosition = Vector3.zero;
             right.rotation = backSlot.rotation;
@@ -415,7 +420,7 @@ public class Character : Hittable
         child.parent = GameObject.Find("Vegetation").transform;
 
         // If the left hand still holds a weapon the animator switches to that weapon's type.
-        if (left != null && left.parent != null)
+        if (left != null && left.parent == lHandSlot)
             animator.SetFloat("WeaponType", (float)left.GetComponent<Weapon>().type);
         else
             animator.SetFloat("WeaponType", 0);

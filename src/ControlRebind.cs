@@ -73,17 +73,21 @@ public class ControlRebind : MonoBehaviour {
 
     void StartRebind(Scheme scheme, int bindingIndex) {
 
+        // Any rebind still running is cancelled so only one listens for input.
+        rebindingOperation?.Cancel();
+
         // The Input System requires the action disabled while interactive rebinding runs.
         action.Disable();
         text[(int)scheme].text = "Press a button...";
 
-        // Any rebind still running is cancelled so only one listens for input.
-        rebindingOperation?.Cancel();
-
         rebindingOperation = action.PerformInteractiveRebinding(bindingIndex);
 
         rebindingOperation.OnCancel(
-           operation => {});
+           operation => {
+                text[(int)scheme].text = action.GetBindingDisplayString(bindingIndex);
+                action.Enable();
+                operation.Dispose();
+            });
 
         rebindingOperation.OnComplete(
             operation => {

@@ -56,7 +56,7 @@ public class FallenFir : MonoBehaviour
         var scale = part.localPosition.z/10;
         // The temporary branch only supplies transforms, so it is removed after its matrices are
         // captured.
-        Destroy(part.gameObject);
+        DestroyImmediate(part.gameObject);
         trunk.localScale = new Vector3(scale/5, scale, scale/5);
         Mesh finalMesh = new Mesh();
         // 32-bit indices because up to 20 combined branches can exceed the 65535 vertices a 16-bit
@@ -90,8 +90,7 @@ public class FallenFir : MonoBehaviour
         if(alreadyHit) return;
         alreadyHit = true;
         // Remove branches
-        for(int n = 0; n < 50; n++){
-            // Expects at least 51 children: the trunk at index 0 followed by branches.
+        for(int n = 0; n < transform.childCount - 1; n++){
             Destroy(transform.GetChild(1 + n).gameObject);
         }          
         var rigid = GetComponent<Rigidbody>();

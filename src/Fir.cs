@@ -61,7 +61,7 @@ public class Fir : Hittable
         }
         // Trunk height follows the top whorl; at y = 44 the scale is 4.
         var scale = part.localPosition.y/11;
-        Destroy(part.gameObject);
+        DestroyImmediate(part.gameObject);
         trunk.localScale = new Vector3(scale/5, scale, scale/5);
         
         Mesh finalMesh = new Mesh();

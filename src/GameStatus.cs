@@ -132,9 +132,6 @@ public class GameStatus : MonoBehaviour {
 
 		// Load calls ShowMenu(false), which also sets timeScale 1 and locks the cursor at startup.
 		Load(settings.saveSlot);
-		// Aligns the sun with the saved daytime in degrees; FixedUpdate then adds to it from
-		// there.
-		timeSystem.Rotate(save.daytime, 0, 0);
 		
 		//sounds
 		foreach (Sound s in sounds) {
@@ -181,9 +178,8 @@ public class GameStatus : MonoBehaviour {
 	}
 
 	public bool IsSoundPlaying(string name) {
-		// Unlike PlaySound and StopSound, this has no null check on the source GetSoundSource
-		// returns.
-		return GetSoundSource(name).isPlaying;
+		AudioSource s = GetSoundSource(name);
+		return s && s.isPlaying;
 	}
 
 	AudioSource GetSoundSource(string name) {
@@ -309,7 +305,12 @@ public class GameStatus : MonoBehaviour {
 		settings.saveSlot = slot;
 		saveSettings();
 
+		// The sun turns back by the daytime of the save it leaves.
+		timeSystem.Rotate(-save.daytime, 0, 0);
 		save = SaveFile.Load(settings.saveSlot);
+		// Aligns the sun with the saved daytime in degrees; FixedUpdate then adds to it from
+		// there.
+		timeSystem.Rotate(save.daytime, 0, 0);
 
 		ShowMenu(false);
 

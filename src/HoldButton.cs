@@ -22,6 +22,11 @@ public class HoldButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler{
         maxValue = transform.GetComponent<RectTransform>().sizeDelta.x - 20;
     }
 
+    void OnDestroy() {
+        inputActions.FindAction("Submit").performed -= Down;
+        inputActions.FindAction("Submit").canceled -= Up;
+    }
+
     void Update() {
         if (isHolding) {
             // Uses unscaled time so holding still works in the paused menu; value reaches 1 after

@@ -22,6 +22,7 @@ public class LightLOD : MonoBehaviour
 	void LateUpdate() 
     {
         if(Camera.main == null) return;
+        if(cam == null) cam = Camera.main.transform;
         var dist = Vector3.Distance(t.position, cam.position);
         var light = GetComponent<Light>();
         light.enabled = true;

@@ -10,7 +10,7 @@ public class MaterialGen : MonoBehaviour
     {
         if(generate)
         {
-            createTexture();
+            GetComponent<Renderer>().sharedMaterial.mainTexture = createTexture();
             generate = false;
         }
     }

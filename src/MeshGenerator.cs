@@ -233,9 +233,8 @@ public class MeshGenerator : MonoBehaviour
     }
     public int getIndex(float x, float z)
     {
-        // Integer division: when Size is larger than Res the ratio is 0 and every position maps to
-        // index 0.
-        var ratio = Res/Size; 
+        // Vertices per world unit; Res 100 and Size 200 give 0.5.
+        var ratio = (float)Res/Size; 
         return getIndexScaled(x*ratio,z*ratio);
     }
     public int getIndexScaled(float x, float z){        

@@ -448,6 +448,7 @@ public class Munu : Character
     {
         // Wraps back to level 0 after the top level.
         game.save.healthLevel = (game.save.healthLevel + 1) % healthLevels.Length;
+        game.save.health = health.value;
         SetHealthLevel();
     }
 
@@ -462,6 +463,7 @@ public class Munu : Character
     public void UpgradeHerbs()
     {
         game.save.herbsLevel = (game.save.herbsLevel + 1) % herbsLevels.Length;
+        game.save.herbs = herbs.value;
         SetHerbsLevel();
     }
 

@@ -44,9 +44,9 @@ public class Music : MonoBehaviour {
     }
 
 	public double note(int index) {
-		// Index counts steps of the seven-note scale; 10 gives freq[3] * 2 = 155.56 Hz, and 30
-		// gives freq[2] * 16 = 1108.8 Hz.
-		double note = freq[index % 7] * Mathf.Pow(2f, index / 7);
+		// Index counts steps of the seven-note scale; 10 gives freq[3] * 2 = 155.56 Hz, 30 gives
+		// freq[2] * 16 = 1108.8 Hz and -1 gives freq[6] / 2 = 51.92 Hz.
+		double note = freq[(index % 7 + 7) % 7] * Mathf.Pow(2f, Mathf.Floor(index / 7f));
 
 		return note;
 	}
@@ -56,6 +56,7 @@ public class Music : MonoBehaviour {
 		WaveFormat waveFormat = new WaveFormat(sampleRate, 16, 1);	//16bit channels rec=1	
 		writer = new WaveFileWriter(filename, waveFormat); //write audio file	
 
+		try {
 		for (int i = 0; i < 10; i++) {
 			// The start is 10..29; each following note moves up or down 1 to 3 steps, so the index
 			// can drift outside that range.
@@ -103,7 +104,9 @@ public class Music : MonoBehaviour {
 				AddViolin(this.note(note), strength);
 			}
 		}
-		writer.Close();
+		} finally {
+			writer.Close();
+		}
 		print("Audio file created: " + filename);
 	}
 

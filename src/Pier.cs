@@ -14,7 +14,7 @@ public class Pier : MonoBehaviour
         magicHand.SetActive(false);           
         var targetAngle = transform.rotation.eulerAngles.y;
         // Angles are folded into the 0 to 360 range; the player counts as facing when their yaw
-        // lies between 45 and 135 degrees past the pier's.
+        // lies between 45 and 135 degrees past the pier's, a range that may wrap past 360.
         minAngle = (targetAngle < 315) ? targetAngle + 45 : targetAngle - 315;
         maxAngle = (targetAngle < 225) ? targetAngle + 135 : targetAngle - 225;
     }    
@@ -22,7 +22,7 @@ public class Pier : MonoBehaviour
     {
         // Look for player
         var playerAngle = player.transform.rotation.eulerAngles.y;
-        var inSight = playerAngle > minAngle && playerAngle < maxAngle;        
+        var inSight = minAngle < maxAngle ? playerAngle > minAngle && playerAngle < maxAngle : playerAngle > minAngle || playerAngle < maxAngle;        
         if(playerInPosition && inSight){
             // Time builds up only while the player stands in the trigger and faces that way.
             stayedTime += Time.deltaTime;            

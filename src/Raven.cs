@@ -17,13 +17,14 @@ public class Raven : MonoBehaviour
         // Flight needs at least 10 units; shorter goals return before any state changes.
         Vector3 diff = goal - transform.position;
         Vector3 start = transform.position + diff / 2;
-        // The arc peaks 3 units above the higher of the start and goal heights.
-        aerialMidpoint = new Vector3(start.x, Mathf.Max(transform.position.y, goal.y) + 3f, start.z);
         float mag = diff.magnitude;
         Vector3 dir = diff / mag;
 
         if (mag < 10)
             return;
+
+        // The arc peaks 3 units above the higher of the start and goal heights.
+        aerialMidpoint = new Vector3(start.x, Mathf.Max(transform.position.y, goal.y) + 3f, start.z);
 
         this.start = transform.position;
         this.goal = goal;

@@ -44,7 +44,8 @@ public class SoundSource : MonoBehaviour {
     }
 
     public bool IsSoundPlaying(string name) {
-        return GetSoundSource(name).isPlaying;
+        AudioSource soundSource = GetSoundSource(name);
+        return soundSource && soundSource.isPlaying;
     }
 
     /// <summary>

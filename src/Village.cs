@@ -61,7 +61,7 @@ public class Village : Waypoint
         z2 = m.verts[index].z + 5 * Mathf.Sin(angle2);
         bIndex = m.getIndex(x2, z2);
         Transform spawned2 = bGen.Spawn(PEnemy.BERSERKER, bIndex, Vector3.one, 0);
-        spawned2.LookAt(new Vector3(m.verts[index].x, spawned1.position.y, m.verts[index].z));
+        spawned2.LookAt(new Vector3(m.verts[index].x, spawned2.position.y, m.verts[index].z));
 
     }
 }
