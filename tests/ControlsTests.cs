@@ -26,6 +26,10 @@ public class ControlsTests {
         Assert.Contains("control Jump: gamepad A, keyboard Space", p.Screen());
         p.Input("rebind Jump mnk");
         Assert.Equal("Press a button...", Keys(p, "Jump"));
+        // a second rebind cancels the first, whose binding shows again
+        p.Input("rebind Jump gamepad");
+        Assert.Contains("control Jump: gamepad Press a button..., keyboard Space", p.Screen());
+        p.Input("rebind Jump mnk");
         p.Input("press <Keyboard>/k");
         Assert.Contains("control Jump: gamepad A, keyboard K", p.Screen());
         Assert.Contains("<Keyboard>/k", JsonUtility.FromJson<Settings>(File.ReadAllText(SettingsFile)).controls);
@@ -35,6 +39,9 @@ public class ControlsTests {
     [Fact]
     public void CompositeWalksItsPartsAndUnreadableControlsKeepTheDefaults() {
         Player p = Open();
+        p.Input("rebind Move mnk");
+        p.Input("press <Keyboard>/escape");
+        Assert.True(p.scene.actions.FindAction("Move").enabled && Keys(p, "Move") == "W");
         p.Input("rebind Move mnk");
         foreach (string key in new[] { "i", "k", "j" }) {
             p.Input("press <Keyboard>/" + key);

@@ -149,13 +149,22 @@ public class HeroTests : IClassFixture<HeroIsland> {
         Enemy fresh = Foe(Ahead * 2);
         // the heavy attack also kills front, which drops its sword
         i.Spawned.Add(front.rHandSlot.GetChild(0).gameObject);
-        Lines("wait 0.1", "heavy", "wait 0.4");
+        System.Threading.Thread.Sleep(700);
+        Lines("wait 0.1", "heavy", "wait 0.1", "attack", "wait 0.4");
         Assert.Equal(24, fresh.health.value);
         Weapon sword = m.rHandSlot.GetComponentInChildren<Weapon>();
         Lines("wait 1", "drop", "wait 0.4");
         i.Spawned.Add(sword.gameObject);
         Assert.Equal(p.scene.buildingGen.vegetation.transform, sword.transform.parent);
         Assert.True(sword.GetComponent<Rigidbody>() && sword.GetComponent<Collider>().enabled);
+        // a spear swapped to the back leaves the arm pose; a dropped bow leaves no hand type
+        s.holster = true;
+        Pick(PWeapon.SPEAR);
+        Lines("swap", "wait 1.5");
+        Assert.Equal(0, m.spearArmIK.weight);
+        Pick(PWeapon.BOW);
+        Lines("drop", "wait 0.4");
+        Assert.Equal(0, m.animator.GetFloat("WeaponType"));
     }
 
     [Fact]
@@ -219,8 +228,11 @@ public class HeroTests : IClassFixture<HeroIsland> {
         Lines("wait 5");
         Assert.Equal(20, e.health.value);
         Assert.False(crosshair.activeSelf);
-        (s.quiver, s.throwWeapon) = (false, true);
         Weapon sword = Pick(PWeapon.SWORD);
+        // with the quiver but no throwing, a shot launches no sword
+        Lines("aim", "wait 0.6", "attack", "aim release", "wait 0.5");
+        Assert.Equal(m.rHandSlot, sword.transform.parent);
+        (s.quiver, s.throwWeapon) = (false, true);
         Lines("aim", "wait 0.6", "attack", "wait 0.5");
         Assert.Equal(14, e.health.value);
         Assert.Equal(e.transform, sword.transform.parent);
@@ -307,7 +319,10 @@ public class HeroTests : IClassFixture<HeroIsland> {
             p.Run(0.1f);
             pick.Interact(m.transform.parent);
         }
+        m.health.value = 7;
         Take(Effect.UPGRADE_HEALTH);
+        Assert.Equal(7, m.health.value);
+        m.health.value = 10;
         Take(Effect.UPGRADE_HERBS);
         Take(Effect.MOREL);
         Assert.Contains("health 20/20, herbs 20/50", Screen);

@@ -6,6 +6,7 @@ using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>A level-2 island (seed 214 has roads, log bridges and rock), built once per test class.</summary>
 public class Island {
@@ -102,11 +103,24 @@ public class IslandTests : IClassFixture<Island> {
         w.Teleport(stand);
         w.p.Run(5);
         Assert.InRange(hand.localPosition.z, -5f, -4f);
+        // a pier turned to a yaw past 225 degrees, where its facing range wraps past 360
+        Transform turned = Object.Instantiate(pier.gameObject, pier.position, Quaternion.AngleAxis(270 - pier.eulerAngles.y, Vector3.up) * pier.rotation).transform;
+        w.Face(turned.right);
+        w.Teleport(turned.position - turned.right + Vector3.up);
+        w.p.Input("move 0 1");
+        w.p.Input("move 0 0");
+        w.p.Run(15);
+        Assert.True(turned.GetComponent<Pier>().magicHand.activeSelf);
     }
 
     [Fact]
-    public void Rules_EmptyClosest_CastleTetragon_RuneWrongSet() {
+    public void Rules_EmptyClosest_GridIndex_CastleTetragon_RuneWrongSet() {
         Assert.Equal((0, 10000000f), w.bg.FindClosest(Vector3.zero, new Vector3[0]));
+        (int res, int size) = (w.m.Res, w.m.Size);
+        (w.m.Res, w.m.Size) = (100, 200);
+        int half = w.m.getIndex(20, 40);
+        (w.m.Res, w.m.Size) = (res, size);
+        Assert.Equal(10 + 20 * 100, half);
         Vector3[] t = w.All("Tower", w.Wp<Castle>().transform).Select(x => x.position).ToArray();
         Vector3 centre = t.Aggregate((a, b) => a + b) / 4;
         float Y(Vector3 q) => w.m.verts[w.m.getIndex(q.x, q.z)].y;

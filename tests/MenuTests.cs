@@ -64,13 +64,15 @@ public class MenuTests : IClassFixture<Level2Start> {
 
     [Fact]
     public void J4_SlotsAreListedLoadedAndDeleted() {
-        Write(1, new SaveData { seed = 777, level = 2, difficulty = 0.5f, timestamp = "t1" });
+        Write(1, new SaveData { seed = 777, level = 2, difficulty = 0.5f, timestamp = "t1", daytime = 90 });
         Write(2, new SaveData { seed = 888, level = 1, difficulty = 1, timestamp = "t2" });
         p.Input("OpenLoad");
         Assert.Matches(@"slot 1 \(current\): [^\[\n]*\n  slot 2: t1 \| Difficulty: easy \| Seed: 777 \| Level: 2 \[Delete, fill 0\]\n"
             + @"  slot 3: t2 \| Difficulty: normal \| Seed: 888 \| Level: 1 \[Delete, fill 0\]", p.Screen());
         Vector3[] heights = s.meshGen.verts.ToArray();
+        (Quaternion sun, int daytime) = (s.game.timeSystem.rotation, s.game.save.daytime);
         p.Input("Load 1");
+        Assert.InRange(Quaternion.Angle(sun * Quaternion.Euler(90 - daytime, 0, 0), s.game.timeSystem.rotation), 0, 0.1f);
         Assert.Equal((1, 777), (Read<Settings>("settings.json").saveSlot, s.game.save.seed));
         Loaded();
         Assert.False(heights.SequenceEqual(s.meshGen.verts));
@@ -146,6 +148,13 @@ public class MenuTests : IClassFixture<Level2Start> {
             p.Run(0.02f);
             Assert.StartsWith(state, $"{light.enabled} {light.shadows} {light.shadowResolution}");
         }
+        // a light that woke before any main camera measures from the camera that comes later
+        s.camera.enabled = false;
+        light = Object.Instantiate(torch.gameObject, hero.position + Vector3.forward * 10, Quaternion.identity).GetComponent<Light>();
+        light.enabled = false;
+        s.camera.enabled = true;
+        p.Run(0.02f);
+        Assert.True(light.enabled);
     }
 }
 

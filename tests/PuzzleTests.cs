@@ -48,7 +48,8 @@ public class PuzzleTests : IClassFixture<Island> {
         GameObject door = Scene.AnomalyDoor(Camera.main.transform.position - Vector3.right * 20).transform.Find("Physical").gameObject;
         foreach ((Vector3 dir, float wait, bool unlocked, bool shown) in new[] {
             (Vector3.right, 1f, false, false), (Vector3.left, 0.4f, false, false), (Vector3.left, 0.2f, false, true),
-            (Vector3.right, 0.2f, false, true), (Vector3.left, 1f, true, true), (Vector3.right, 0.2f, true, false) }) {
+            (Vector3.right, 0.2f, false, true), (Vector3.left, 1f, true, true), (Vector3.right, 0.2f, true, false),
+            (Vector3.left, 0.2f, true, false), (Vector3.right, 0.5f, true, false) }) {
             w.p.scene.game.save.anomaly = unlocked;
             w.Face(dir);
             w.p.Run(wait);
@@ -75,5 +76,7 @@ public class PuzzleTests : IClassFixture<Island> {
         w.Face(dir);
         w.p.Run(0.2f);
         Assert.True(reward.activeSelf && puzzle.rewardSound.isPlaying);
+        w.p.Run(0.6f);
+        Assert.False(puzzle.rewardSound.isPlaying);
     }
 }

@@ -13,8 +13,11 @@ public class SaveAndMusicTests {
         string cwd = Directory.GetCurrentDirectory(), dir = At("music");
         Directory.CreateDirectory(Path.Combine(dir, "Assets", "Sounds"));
         Directory.SetCurrentDirectory(dir);
-        try { new GameObject("Music").AddComponent<Music>().Generate(); }
+        Music music = new GameObject("Music").AddComponent<Music>();
+        try { music.Generate(); }
         finally { Directory.SetCurrentDirectory(cwd); }
+        // a phrase that steps below index 0 goes on an octave down
+        Assert.Equal(103.83 / 2, music.note(-1), 3);
         using WaveFileReader wav = new WaveFileReader(Path.Combine(dir, "Assets", "Sounds", "output1.wav"));
         Assert.Equal((44100, 16, 1), (wav.WaveFormat.SampleRate, wav.WaveFormat.BitsPerSample, wav.WaveFormat.Channels));
         // Ten phrases of a 0.2 s note and 2 to 6 notes of 0.2, 0.4 or 0.6 s: 6 s to 38 s.
