@@ -169,17 +169,17 @@ public class BuildingGen : MonoBehaviour {
             wpSpots.Add(new Vector2(x, z));
 
         }
+        // The waypoint count comes from the level's flow.
+        waypoints = new Waypoint[Flows.Demo[game.save.level].Length];
         // Runs backwards so RemoveAt leaves earlier indices valid; sites under water or within 150
         // of the peak are dropped while more sites remain than the level has waypoints.
         for (int i = wpSpots.Count - 1; i >= 0; i--) {
             int index = m.getIndex(wpSpots[i].x, wpSpots[i].y);
-            if (wpSpots.Count > Flows.Demo[game.save.level].Length && (m.verts[index].y < m.waterLevel || Vector3.Distance(m.verts[m.highestPoint], m.verts[index]) < 150)) {
+            if (wpSpots.Count > waypoints.Length && (m.verts[index].y < m.waterLevel || Vector3.Distance(m.verts[m.highestPoint], m.verts[index]) < 150)) {
                 wpSpots.RemoveAt(i);
             }
         }
 
-        // The waypoint count comes from the level's flow; the filter above leaves a site for each.
-        waypoints = new Waypoint[Flows.Demo[game.save.level].Length];
         if (wpSpots.Count < waypoints.Length) print("OH NO");
         for (int i = 0; i < waypoints.Length; i++) {
             int wp = Random.Range(0, wpSpots.Count);
