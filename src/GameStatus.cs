@@ -89,7 +89,7 @@ public class GameStatus : MonoBehaviour {
 		if (timer % dayTimeSpeed == 0) {
 
 			save.daytime++;
-			// Keeps daytime in 0..359 degrees, the value Init passes back to Rotate on load.
+			// Keeps daytime in 0..359 degrees, the value Load passes to Rotate.
 			if (save.daytime >= 360) {
 				save.daytime = 0;
 			}
