@@ -19,11 +19,9 @@ namespace Host {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             if (args.Contains("--music")) {
-                // The editor's generate tick: the flag set, then OnValidate, which writes the file and clears it.
+                // Music's OnValidate writes the file and clears the flag.
                 Directory.CreateDirectory("Assets/Sounds");
-                Music music = new GameObject("Music").AddComponent<Music>();
-                music.generate = true;
-                typeof(Music).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(music, null);
+                Tick(new GameObject("Music").AddComponent<Music>());
                 Console.WriteLine("written: " + Path.GetFullPath("Assets/Sounds/output1.wav"));
                 return 0;
             }
@@ -47,6 +45,12 @@ namespace Host {
                 Console.WriteLine(player.Screen());
             }
             return 0;
+        }
+
+        /// <summary>The editor's generate tick: the component's generate flag set, then its OnValidate.</summary>
+        public static void Tick(MonoBehaviour c) {
+            c.GetType().GetField("generate").SetValue(c, true);
+            c.GetType().GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, null);
         }
     }
 

@@ -87,15 +87,10 @@ public class PropsTests {
         // the inspector's generate tick rebuilds the stack in place, whatever its old count
         Random.InitState(3);
         for (int i = 0; i < 4; i++) {
-            Tick(cairn.GetComponent<Cairn>());
+            Program.Tick(cairn.GetComponent<Cairn>());
             Loop.Frame(0.02f);
             Assert.InRange(cairn.childCount, 6, 9);
         }
-    }
-
-    static void Tick(MonoBehaviour c) {
-        c.GetType().GetField("generate").SetValue(c, true);
-        c.GetType().GetMethod("OnValidate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(c, null);
     }
 
     [Fact]
@@ -110,7 +105,7 @@ public class PropsTests {
         Assert.InRange(cells.Length, 250, 300);
         Color c = prefab.GetComponent<MaterialGen>().color;
         Assert.All(cells, p => Assert.True(Mathf.Abs(p.r - c.r) <= c.r * 0.2f + 0.01f && Mathf.Abs(p.b - c.b) <= c.b * 0.2f + 0.01f));
-        Tick(go.GetComponent<MaterialGen>());
+        Program.Tick(go.GetComponent<MaterialGen>());
         Assert.NotSame(tex, go.GetComponent<Renderer>().sharedMaterial.mainTexture);
     }
 
