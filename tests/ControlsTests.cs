@@ -1,4 +1,4 @@
-// J6: the controls menu rebinds through the input system and keeps the overrides in settings.
+// The controls menu rebinds through the input system and keeps the overrides in settings.
 // The menu needs no island, so each start opens it at once.
 using System.IO;
 using Host;

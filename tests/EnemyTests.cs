@@ -1,4 +1,4 @@
-// Enemies (J12) on a level-2 island: sight, chase, strikes, death; the rules they rest on.
+// Enemies on a level-2 island: sight, chase, strikes, death; the rules they rest on.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The hero's jobs J8-J11 on one island of the host's scene: input lines to Munu's handlers.
+// The hero's moves, melee, aim and pickups on one island of the host's scene: input lines to Munu's handlers.
 using System.Collections.Generic;
 using Host;
 using UnityEngine;
@@ -68,7 +68,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J8_WalkFollowsCameraYawWithFootsteps() {
+    public void WalkFollowsCameraYawWithFootsteps() {
         Lines("look 100 0", "look 0 0");
         Vector3 from = Hero;
         Lines("move 0 1", "wait 1");
@@ -87,7 +87,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J8_MoveRules() {
+    public void MoveRules() {
         float walk = Went("move 1 0", "wait 1");
         Assert.True(Went("sprint", "move 1 0", "wait 1") > walk * 1.3f);
         // dodge only with save.dodge
@@ -118,7 +118,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J9_SwordSwingHitsEnemyScaledByDifficulty() {
+    public void SwordSwingHitsEnemyScaledByDifficulty() {
         Weapon sword = Pick(PWeapon.SWORD);
         Assert.Equal(m.rHandSlot, sword.transform.parent);
         Enemy e = Foe(Ahead * 2);
@@ -134,7 +134,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J9_MeleeRules() {
+    public void MeleeRules() {
         Enemy front = Foe(Ahead * 2), back = Foe(Ahead * -2), far = Foe(Ahead * 6);
         Lines("wait 0.1", "attack", "wait 0.5");
         Assert.Equal(30, front.health.value);
@@ -168,7 +168,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J9_ParryAndSwap() {
+    public void ParryAndSwap() {
         Pick(PWeapon.SWORD);
         Lines("parry");
         m.Hit(2);
@@ -198,7 +198,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J10_BowShootsArrowIntoEnemy() {
+    public void BowShootsArrowIntoEnemy() {
         Pick(PWeapon.BOW);
         Weapon arrow = Pick(PWeapon.ARROW);
         Enemy e = Foe(Cam * 8);
@@ -208,7 +208,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J10_AimRules() {
+    public void AimRules() {
         GameObject crosshair = m.crosshair.gameObject;
         Lines("aim", "wait 0.1");
         Assert.False(crosshair.activeSelf);
@@ -246,7 +246,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J11_HoverShowsPromptAndInteractPicks() {
+    public void HoverShowsPromptAndInteractPicks() {
         m.health.value = 4;
         GameObject poppy = Put(p.scene.prefabs.get(PPlant.POPPY), Ahead * 1.2f);
         Lines("wait 0.2");
@@ -263,7 +263,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J11_PickupsGoToTheirHand() {
+    public void PickupsGoToTheirHand() {
         Pick(PWeapon.STICK);
         Weapon sword = Pick(PWeapon.SWORD), claymore = Pick(PWeapon.CLAYMORE);
         Assert.True(sword.GetComponent<Collider>().enabled && claymore.GetComponent<Collider>().enabled);
@@ -285,7 +285,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     class Gate : Activatable { }
 
     [Fact]
-    public void J11_PushButtons() {
+    public void PushButtons() {
         Gate gate = new GameObject("Gate").AddComponent<Gate>();
         PushButton[] b = new PushButton[3];
         for (int n = 0; n < 3; n++) {
@@ -311,7 +311,7 @@ public class HeroTests : IClassFixture<HeroIsland> {
     }
 
     [Fact]
-    public void J11_PickupEffectsAndHeal() {
+    public void PickupEffectsAndHeal() {
         int flowers = s.flowers;
         void Take(Effect e, bool portal = false) {
             Pickup pick = Put(Props.Herb("Herb", e), Ahead * 3).GetComponent<Pickup>();

@@ -1,4 +1,4 @@
-// J15 island parts and J22 pier on a level-2 island of the host's scene, then the rules they rest on.
+// The island parts and the pier on a level-2 island of the host's scene, then the rules they rest on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,7 +40,7 @@ public class IslandTests : IClassFixture<Island> {
     public IslandTests(Island w) => this.w = w;
 
     [Fact]
-    public void J15_IslandParts() {
+    public void IslandParts() {
         BuildingGen bg = w.bg; MeshGenerator m = w.m;
         Color[] c = m.GetComponent<MeshFilter>().mesh.colors; Vector3[] v = m.verts;
         bool Path(Vector3 q) => c[m.getIndex(q.x, q.z)] == m.pathColor;
@@ -86,7 +86,7 @@ public class IslandTests : IClassFixture<Island> {
     }
 
     [Fact]
-    public void J22_PierRaisesHand() {
+    public void PierRaisesHand() {
         Transform pier = w.All("Pier")[0], hand = pier.GetComponent<Pier>().magicHand.transform;
         Vector3 stand = pier.position - pier.right + Vector3.up;
         w.Face(pier.right);

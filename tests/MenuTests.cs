@@ -1,4 +1,4 @@
-// J2 difficulty, J3 pause, J4 save slots, J7 hold button and J24 display helpers, on a level-2 island
+// Difficulty, pause, save slots, the hold button and the display helpers, on a level-2 island
 // whose slot has no difficulty yet.
 using System.IO;
 using System.Linq;
@@ -32,7 +32,7 @@ public class MenuTests : IClassFixture<Level2Start> {
     }
 
     [Fact]
-    public void J2_DifficultyIsSavedAndScalesDamage() {
+    public void DifficultyIsSavedAndScalesDamage() {
         p.Input("NewGame");
         p.Input("SelectDifficulty 2");
         Assert.Equal(2, Read<SaveData>($"save{s.game.settings.saveSlot}.json").difficulty);
@@ -45,7 +45,7 @@ public class MenuTests : IClassFixture<Level2Start> {
     }
 
     [Fact]
-    public void J3_EscapeTogglesPauseUnlessAnotherScreenIsUp() {
+    public void EscapeTogglesPauseUnlessAnotherScreenIsUp() {
         Camera menuCam = Find<Camera>("MenuCamera");
         p.Input("ResumeGame");
         p.Input("escape");
@@ -63,7 +63,7 @@ public class MenuTests : IClassFixture<Level2Start> {
     }
 
     [Fact]
-    public void J4_SlotsAreListedLoadedAndDeleted() {
+    public void SlotsAreListedLoadedAndDeleted() {
         Write(1, new SaveData { seed = 777, level = 2, difficulty = 0.5f, timestamp = "t1", daytime = 90 });
         Write(2, new SaveData { seed = 888, level = 1, difficulty = 1, timestamp = "t2" });
         p.Input("OpenLoad");
@@ -86,7 +86,7 @@ public class MenuTests : IClassFixture<Level2Start> {
     }
 
     [Fact]
-    public void J7_HoldingDeleteFillsOverUnscaledTimeAndFiresOnce() {
+    public void HoldingDeleteFillsOverUnscaledTimeAndFiresOnce() {
         Write(2, new SaveData { seed = 999, difficulty = 1 });
         HoldButton hold = Find<HoldButton>("Load/Delete 3");
         RectTransform fill = Find<RectTransform>("Load/Delete 3/Fill");
@@ -112,7 +112,7 @@ public class MenuTests : IClassFixture<Level2Start> {
     }
 
     [Fact]
-    public void J24_DaytimeImagesFpsBillboardsAndLightLod() {
+    public void DaytimeImagesFpsBillboardsAndLightLod() {
         p.Input("ResumeGame");
         Transform sun = s.game.timeSystem;
         Quaternion noon = sun.rotation;
@@ -164,7 +164,7 @@ public class SettingsTests : IClassFixture<Level2Start> {
     public SettingsTests(Level2Start f) { p = f.p; }
 
     [Fact]
-    public void J5_SettingsAreShownSavedAndReadAtTheNextStart() {
+    public void SettingsAreShownSavedAndReadAtTheNextStart() {
         p.Input("OpenSettings");
         Assert.Contains("settings: quality Medium, resolution native, showFPS True, fullscreen True, LookSens 0.25, Brightness 0.5", p.Screen());
         foreach (string line in new[] { "nextResolution", "prevResolution", "prevResolution", "decreaseQuality", "decreaseQuality" }) p.Input(line);

@@ -1,4 +1,4 @@
-// J20 (the generated props) on the host's placeholder prefabs, and J19 (felling and toppling) in the host's scene.
+// The generated props on the host's placeholder prefabs, and felling and toppling in the host's scene.
 using System.Collections.Generic;
 using System.Linq;
 using Host;

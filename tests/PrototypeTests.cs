@@ -1,4 +1,4 @@
-// J23: the first-person prototype scene: PlayerOld on legacy input, a blob, the lantern, blood and the doorbell.
+// The first-person prototype scene: PlayerOld on legacy input, a blob, the lantern, blood and the doorbell.
 using System.Reflection;
 using Host;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// J16 rune puzzle, J17 anomaly puzzle and door, J18 align puzzle on a level-2 island built by the host's scene.
+// The rune puzzle, the anomaly puzzle and door, and the align puzzle on a level-2 island built by the host's scene.
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -9,7 +9,7 @@ public class PuzzleTests : IClassFixture<Island> {
     public PuzzleTests(Island w) => this.w = w;
 
     [Fact]
-    public void J16_RunePuzzle() {
+    public void RunePlatesOfTheSolutionShowTheReward() {
         RunePuzzle puzzle = w.Wp<RunePuzzle>();
         Assert.Equal(3, w.All("RuneRock").Select(w.Rune).Distinct().Count());
         Assert.Equal(6, w.All("RunePlate").Select(w.Rune).Distinct().Count());
@@ -23,7 +23,7 @@ public class PuzzleTests : IClassFixture<Island> {
     }
 
     [Fact]
-    public void J17_AnomalyMovesAndDoorShows() {
+    public void AnomalyMovesAndDoorShows() {
         Anomaly a = w.Wp<Anomaly>();
         Transform anomaly = a.transform.Find("Anomaly");
         Transform[] peds = w.All("Pedestal", a.transform).ToArray();
@@ -58,7 +58,7 @@ public class PuzzleTests : IClassFixture<Island> {
     }
 
     [Fact]
-    public void J18_AlignPuzzle() {
+    public void AlignedCameraShowsTheRewardOnce() {
         Transform cam = Camera.main.transform;
         w.Face(Vector3.forward);
         Vector3 at = cam.position, dir = cam.forward;

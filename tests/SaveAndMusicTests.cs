@@ -1,4 +1,4 @@
-// J21 (music file) and the save-file rules that J1 and J4 rest on.
+// The music file, and the save-file rules that the start and the save slots rest on.
 using System.IO;
 using System.Reflection;
 using NAudio.Wave;

@@ -1,4 +1,4 @@
-// J1 start and J25 sounds and exit, on the host's scene started from a fresh data folder.
+// The start, and the sounds and exit, on the host's scene started from a fresh data folder.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -23,7 +23,7 @@ public class StartTests : IClassFixture<FreshStart> {
     public static bool Shown(Scene s, string path) => s.game.transform.Find(path).gameObject.activeInHierarchy;
 
     [Fact]
-    public void J1_StartBuildsTheIslandFromTheSlotsSeed() {
+    public void StartBuildsTheIslandFromTheSlotsSeed() {
         Assert.Equal(JsonUtility.ToJson(new Settings()), File.ReadAllText(Path.Combine(World.Data, "settings.json")));
         SaveData slot = Read<SaveData>("save0.json");
         Assert.Equal((slot.seed, 0f), (s.game.save.seed, slot.difficulty));
@@ -46,7 +46,7 @@ public class StartTests : IClassFixture<FreshStart> {
     }
 
     [Fact]
-    public void J25_SoundsPlayByNameAndExitStops() {
+    public void SoundsPlayByNameAndExitStops() {
         List<string> warnings = new List<string>();
         bool quit = false;
         Application.LogCallback log = (m, _, t) => { if (t == LogType.Warning) warnings.Add(m); };

@@ -1,4 +1,4 @@
-// J14 (tutorial hints, reward, portal to the next level) and J13 (Trokar's dialogue), through the
+// The tutorial hints, reward and portal to the next level, and Trokar's dialogue, through the
 // host's scene, and the dialogue rules they rest on.
 using System.Collections.Generic;
 using System.IO;
