@@ -153,17 +153,17 @@ public class BuildingGen : MonoBehaviour {
         // 300.
         wpSpots.Add(new Vector2(m.Size/2, m.Size/2));
         
-        int numWitches = 6;
-        for (int i = 0; i < numWitches; i++) {
-            float angle = 2*Mathf.PI * i / numWitches;
+        int innerSites = 6;
+        for (int i = 0; i < innerSites; i++) {
+            float angle = 2*Mathf.PI * i / innerSites;
             float x = m.Size/2 + 150 * Mathf.Cos(angle);
             float z = m.Size/2 + 150 * Mathf.Sin(angle);
             wpSpots.Add(new Vector2(x, z));
         }
 
-        int numCamperss = 12;
-        for (int i = 0; i < numCamperss; i++) {
-            float angle = 2 * Mathf.PI * i / numCamperss;
+        int outerSites = 12;
+        for (int i = 0; i < outerSites; i++) {
+            float angle = 2 * Mathf.PI * i / outerSites;
             float x = m.Size / 2 + 300 * Mathf.Cos(angle);
             float z = m.Size / 2 + 300 * Mathf.Sin(angle);
             wpSpots.Add(new Vector2(x, z));
@@ -284,8 +284,8 @@ public class BuildingGen : MonoBehaviour {
         int first = ClosestWaypoint(m.getIndex(500, 500));
         int start = waypoints[first].index;
         int i = start;
-        // deviation from the straight line
-        int jitter = 10;
+        // vertices between neighbouring road nodes
+        int nodeSpacing = 10;
 
         // Dijkstra's algorithm
         // tentative dist from start
@@ -324,9 +324,9 @@ public class BuildingGen : MonoBehaviour {
             }
             for (int rx = -1; rx <= 1; rx++) {
                 for (int rz = -1; rz <= 1; rz++) {
-                    // Neighbours are jitter (10) vertices apart in a 3x3 pattern, so the road uses
+                    // Neighbours are nodeSpacing (10) vertices apart in a 3x3 pattern, so the road uses
                     // a coarse grid.
-                    AddDist(i, i + jitter * rx - m.Res * jitter * rz);
+                    AddDist(i, i + nodeSpacing * rx - m.Res * nodeSpacing * rz);
                 }
             }
 
@@ -355,18 +355,18 @@ public class BuildingGen : MonoBehaviour {
 
     void WalkOnPath(List<Vector2> path) {
         Vector2 pos = path[0];
-        Vector2 lastPath = Vector2.zero;
+        Vector2 lastStep = Vector2.zero;
         bool lastWater = false;
         int waterorigin = 0;
         int added = 0;
         for (int i = 1; i < path.Count; i++) {
             // Each segment is split into 20 steps, with the direction moving a twentieth toward
             // the new one each step to round corners.
-            Vector2 wp = (path[i] - path[i - 1]) / 20;
-            Vector2 lastWp = lastPath;
+            Vector2 step = (path[i] - path[i - 1]) / 20;
+            Vector2 heading = lastStep;
             for (int j = 0; j < 20; j++) {
-                lastWp += (wp - lastPath) / 20;
-                pos += lastWp;
+                heading += (step - lastStep) / 20;
+                pos += heading;
 
                 int index = m.getIndex(pos.x, pos.y);
                 bool water = m.verts[index].y < m.waterLevel;
@@ -399,10 +399,10 @@ public class BuildingGen : MonoBehaviour {
             }
             // place torches
             if (!lastWater) {
-                int torchpos = m.getIndex(pos.x + lastWp.y * 4, pos.y - lastWp.x * 4);
+                int torchpos = m.getIndex(pos.x + heading.y * 4, pos.y - heading.x * 4);
                 placeTorch(torchpos);
             }
-            lastPath = wp;
+            lastStep = step;
         }
 
         // reverse the path

@@ -88,25 +88,25 @@ public class Castle : Waypoint
     {
         for (int i = 0; i < 4; i++)
         {
-            // iDop is the next corner and iNext is the one after it.
-            int iDop = i == 3 ? 0 : i + 1;
-            int iNext = iDop == 3 ? 0 : iDop + 1;
-            Instantiate(tower, corners[i], Quaternion.LookRotation(corners[iNext] - corners[i]), transform);
+            // iNext is the next corner and iAfterNext is the one after it.
+            int iNext = i == 3 ? 0 : i + 1;
+            int iAfterNext = iNext == 3 ? 0 : iNext + 1;
+            Instantiate(tower, corners[i], Quaternion.LookRotation(corners[iAfterNext] - corners[i]), transform);
             // Uses one piece fewer than the wall's segment count to leave room for the towers. A
             // 4-segment wall gets 3 pieces.
             for (int j = 0; j < Mathf.Round(walls[i] / wallSize) - 1; j++)
             {
-                Vector3 uniVector = Vector3.Normalize(corners[iDop] - corners[i]);
+                Vector3 uniVector = Vector3.Normalize(corners[iNext] - corners[i]);
                 Vector3 start = corners[i] + (wallSize / 2 + j * wallSize) * uniVector;
                 // A gate replaces the piece whose end lies within half a segment of the gate
                 // point.
                 if (Vector3.Distance(start + wallSize / 2 * uniVector, highestPoint) < wallSize / 2)
                 {
-                    Instantiate(gate, start, Quaternion.LookRotation(corners[i] - corners[iDop]), transform);
+                    Instantiate(gate, start, Quaternion.LookRotation(corners[i] - corners[iNext]), transform);
                 }
                 else
                 {
-                    Instantiate(wall, start, Quaternion.LookRotation(corners[i] - corners[iDop]), transform);
+                    Instantiate(wall, start, Quaternion.LookRotation(corners[i] - corners[iNext]), transform);
                 }
             }
         }

@@ -16,7 +16,7 @@ public class Raven : MonoBehaviour
     {
         // Flight needs at least 10 units; shorter goals return before any state changes.
         Vector3 diff = goal - transform.position;
-        Vector3 start = transform.position + diff / 2;
+        Vector3 halfway = transform.position + diff / 2;
         float mag = diff.magnitude;
         Vector3 dir = diff / mag;
 
@@ -24,9 +24,9 @@ public class Raven : MonoBehaviour
             return;
 
         // The arc peaks 3 units above the higher of the start and goal heights.
-        aerialMidpoint = new Vector3(start.x, Mathf.Max(transform.position.y, goal.y) + 3f, start.z);
+        aerialMidpoint = new Vector3(halfway.x, Mathf.Max(transform.position.y, goal.y) + 3f, halfway.z);
 
-        this.start = transform.position;
+        start = transform.position;
         this.goal = goal;
         t = 0;
         animator.ResetTrigger("Land");

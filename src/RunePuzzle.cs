@@ -33,14 +33,14 @@ public class RunePuzzle : Waypoint
                 i--;
                 continue;
             }
-            Transform test = bGen.Spawn(PStructure.RUNEROCK, r, Vector3.one);
+            Transform runeRock = bGen.Spawn(PStructure.RUNEROCK, r, Vector3.one);
 
             do
             {
                 solution[i] = Random.Range(0, runes.Length);
             } while (runes.Length >= 3 && System.Array.IndexOf(solution, solution[i], 0, i) >= 0);
-            test.Rotate(Vector3.up, Random.Range(0, 360));
-            test.GetChild(0).GetComponent<Image>().sprite = runes[solution[i]];
+            runeRock.Rotate(Vector3.up, Random.Range(0, 360));
+            runeRock.GetChild(0).GetComponent<Image>().sprite = runes[solution[i]];
         }
         // Places one plate per rune, evenly around the waypoint at a radius of 8, 16 or 24, each
         // facing the centre.
@@ -51,9 +51,9 @@ public class RunePuzzle : Waypoint
             float x = m.verts[index].x + size * Mathf.Cos(angle);
             float z = m.verts[index].z + size * Mathf.Sin(angle);
             r = m.getIndex(x, z);
-            Transform ende = bGen.Spawn(PStructure.RUNEPLATE, r, Vector3.one);
-            ende.LookAt(new Vector3(m.verts[index].x, ende.position.y, m.verts[index].z));
-            plates[i] = ende.GetChild(0).GetComponent<PressurePlate>();
+            Transform runePlate = bGen.Spawn(PStructure.RUNEPLATE, r, Vector3.one);
+            runePlate.LookAt(new Vector3(m.verts[index].x, runePlate.position.y, m.verts[index].z));
+            plates[i] = runePlate.GetChild(0).GetComponent<PressurePlate>();
             plates[i].transform.GetChild(0).GetComponent<Image>().sprite = runes[i];
             plates[i].puzzle = this;
         }

@@ -44,8 +44,8 @@ public class Village : Waypoint
             float angle = Mathf.PI * 2 * i / 16;
             float x = m.verts[index].x + 30 * Mathf.Cos(angle);
             float z = m.verts[index].z + 30 * Mathf.Sin(angle);
-            int wwIndex = m.getIndex(x,z);
-            goals.Add(m.verts[wwIndex]);
+            int goalIndex = m.getIndex(x,z);
+            goals.Add(m.verts[goalIndex]);
         }
 
         // The second berserker goes half a turn from the first, so the two stand 5 units out on
