@@ -46,9 +46,7 @@ public class Music : MonoBehaviour {
 	public double note(int index) {
 		// Index counts steps of the seven-note scale; 10 gives freq[3] * 2 = 155.56 Hz, 30 gives
 		// freq[2] * 16 = 1108.8 Hz and -1 gives freq[6] / 2 = 51.92 Hz.
-		double note = freq[(index % 7 + 7) % 7] * Mathf.Pow(2f, Mathf.Floor(index / 7f));
-
-		return note;
+		return freq[(index % 7 + 7) % 7] * Mathf.Pow(2f, Mathf.Floor(index / 7f));
 	}
 
 	public void Generate() {
@@ -61,7 +59,7 @@ public class Music : MonoBehaviour {
 			// The start is 10..29; each following note moves up or down 1 to 3 steps, so the index
 			// can drift outside that range.
 			int note = Random.Range(10, 30);	
-			float strength = 0.2f;
+			float duration = 0.2f;
 			int toAdd = 1; //trend
 			
 			AddViolin(this.note(note), 0.2);
@@ -69,39 +67,39 @@ public class Music : MonoBehaviour {
 			// The Random.Range bound is drawn again at each check, so the number of notes per
 			// phrase is not fixed to one draw.
 			for (int j = 0; j < Random.Range (2, 7); j++) { //notes per melody
-				float nextFade = Random.Range(0f, 1f);
+				float chance = Random.Range(0f, 1f);
 				// After a step of 1, a step of 1 is likelier (0.7) than after a larger step (0.4),
 				// which keeps melodies smooth.
-				if (nextFade < (toAdd == 1 ? 0.7: 0.4)) {
+				if (chance < (toAdd == 1 ? 0.7: 0.4)) {
 						toAdd = 1;
 				}
-				else if (nextFade < (toAdd == 1 ? 0.9 : 0.7)) {
+				else if (chance < (toAdd == 1 ? 0.9 : 0.7)) {
 						toAdd = 2;
 				}
 				else  {
 						toAdd = 3;
 				}
 				
-				nextFade = Random.Range(0f, 1f);
-				if (nextFade < 0.5) {
+				chance = Random.Range(0f, 1f);
+				if (chance < 0.5) {
 						note -= toAdd;
 				}
 				else {
 						note += toAdd;
 				}
 
-				nextFade = Random.Range(0f, 1f);
-				if (nextFade < 0.3) {
-						strength = 0.2f;
+				chance = Random.Range(0f, 1f);
+				if (chance < 0.3) {
+						duration = 0.2f;
 				}
-				else if (nextFade < 0.8) {
-						strength = 0.4f;
+				else if (chance < 0.8) {
+						duration = 0.4f;
 				}
 				else  {
-						strength = 0.6f;
+						duration = 0.6f;
 				}
 
-				AddViolin(this.note(note), strength);
+				AddViolin(this.note(note), duration);
 			}
 		}
 		} finally {
