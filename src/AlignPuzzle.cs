@@ -23,7 +23,7 @@ public class AlignPuzzle : Waypoint
     {
         rewardSound.volume = game.settings.soundVol;
     }
-    new void FixedUpdate()
+    void FixedUpdate()
     {
         if (cam == null)
         {

@@ -39,7 +39,7 @@ public class Anomaly : Waypoint
     /// Marks pedestals within 70 degrees of the camera's forward direction. The anomaly only moves
     /// when its current pedestal drops out of view, so it never jumps while seen.
     /// </summary>
-    new void FixedUpdate()
+    void FixedUpdate()
     {
         if (cam == null)
         {

@@ -101,7 +101,6 @@ public class FallenFir : MonoBehaviour
     }    
     float rand(float range)
     {
-        var r = Random.Range(-range, range);
-        return r;
+        return Random.Range(-range, range);
     }
 }

@@ -109,7 +109,6 @@ public class Fir : Hittable
     }
     float rand(float range)
     {
-        var r = Random.Range(-range, range);
-        return r;
+        return Random.Range(-range, range);
     }
 }

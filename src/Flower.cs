@@ -62,7 +62,6 @@ public class Flower : Pickup
     float rand()
     {
         float range = 0.1f;
-        var r = Random.Range(-range, range);
-        return r;
+        return Random.Range(-range, range);
     }
 }

@@ -392,8 +392,8 @@ public class GameStatus : MonoBehaviour {
 		resolution.text = resolutions[settings.resolution];
 
 		// Index 0, "native", uses the display's own size instead of parsing the label.
-		int width = (Display.main.systemWidth);
-		int height = (Display.main.systemHeight);
+		int width = Display.main.systemWidth;
+		int height = Display.main.systemHeight;
 		if (settings.resolution != 0) {
 			// Relies on each label being "W x H", so "1280 x 720" gives width 1280 and height 720.
 			string[] dimensions = resolution.text.Split(" x ");

@@ -269,8 +269,7 @@ public class MeshGenerator : MonoBehaviour
         // the ground.
         var offset = equaliseHeight ? height/zoomFactor/2 : 0;
         System.Func<float,float> map = (float p) => p/zoom * zoomFactor;
-        var noise = (Mathf.PerlinNoise(map(x) + seedX, map(z) + seedZ) * height / zoomFactor) - offset;        
-        return noise;
+        return (Mathf.PerlinNoise(map(x) + seedX, map(z) + seedZ) * height / zoomFactor) - offset;
     }    
     public void AssignColors(int i, int size){        
         for(int n = -size; n <= size; n++){

@@ -143,7 +143,7 @@ public class Munu : Character
         if (aiming)
             pivot.localPosition = Vector3.Lerp(pivot.localPosition, new Vector3(0f, 1.5f, 0f) + pivot.right, aimTransitionSpeed);
         else
-            pivot.localPosition = Vector3.Lerp(pivot.localPosition, new Vector3(0f, 1.5f, 0f), 0.01f);
+            pivot.localPosition = Vector3.Lerp(pivot.localPosition, new Vector3(0f, 1.5f, 0f), aimTransitionSpeed);
         pivot.localEulerAngles = new Vector3(rotationX, pivot.localEulerAngles.y, pivot.localEulerAngles.z);
         // Orbits the pivot around the character controller's position, so the camera turns around
         // the body and not around its own center.
@@ -210,7 +210,7 @@ public class Munu : Character
     {
         float sprint = ctx.ReadValue<float>();
         // Treats the sprint axis as a button with a 0.5 threshold.
-        sprinting = (sprint > 0.5f) ? true : false;
+        sprinting = sprint > 0.5f;
     }
 
     public void OnJump(InputAction.CallbackContext ctx)
@@ -394,7 +394,7 @@ public class Munu : Character
 
     private void FindHittables()
     {
-        List<Hittable> hittables = new List<Hittable>((Hittable[])FindObjectsOfType(typeof(Hittable)));
+        List<Hittable> hittables = new List<Hittable>(FindObjectsOfType<Hittable>());
         // Removing an item while indexing forward skips the element after it. Only one Munu is
         // expected here.
         for (int i = 0; i < hittables.Count; i++)

@@ -73,8 +73,7 @@ class SaveFile {
     public static SaveData Load(int slot) {
         if (File.Exists(savePath + slot + format)) {
             string json = File.ReadAllText(savePath + slot + format);
-            SaveData save = JsonUtility.FromJson<SaveData>(json);
-            return save;
+            return JsonUtility.FromJson<SaveData>(json);
         } else {
             Debug.Log($"save file not found at: {savePath}");
             SaveData fresh = new();
@@ -99,8 +98,7 @@ class SaveFile {
     public static Settings LoadSettings() {
         if (File.Exists(settingsPath)) {
             string json = File.ReadAllText(settingsPath);
-            Settings save = JsonUtility.FromJson<Settings>(json);
-            return save;
+            return JsonUtility.FromJson<Settings>(json);
         } else {
             Debug.Log($"settings file not found at: {settingsPath}");
             return new Settings();

@@ -16,7 +16,7 @@ public class Tutorial : Waypoint
     public override void Setup(Vector2 wpSearchCenter)
     {
         // Snaps the search centre to a 5-unit grid.
-        index = m.getIndex(Mathf.Round(wpSearchCenter.x / (float)5) * 5, Mathf.Round(wpSearchCenter.y / (float)5) * 5);
+        index = m.getIndex(Mathf.Round(wpSearchCenter.x / 5) * 5, Mathf.Round(wpSearchCenter.y / 5) * 5);
         transform.position = m.verts[index];
     }
 

@@ -24,7 +24,7 @@ public class Water : MonoBehaviour
     {
         // o is the number of extra vertices in the current row. It grows by one up to the middle
         // row and then shrinks, so the grid forms a hexagon of Res*2-1 rows.
-        int ver = 0, tri = 0, o = 0, i;
+        int o = 0, i;
 
         mesh = new Mesh();
         GetComponent<MeshFilter>().mesh = mesh;
