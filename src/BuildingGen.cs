@@ -324,8 +324,8 @@ public class BuildingGen : MonoBehaviour {
             }
             for (int rx = -1; rx <= 1; rx++) {
                 for (int rz = -1; rz <= 1; rz++) {
-                    // Neighbours are nodeSpacing (10) vertices apart in a 3x3 pattern, so the road uses
-                    // a coarse grid.
+                    // Neighbours are nodeSpacing (10) vertices apart in a 3x3 pattern, so the road
+                    // uses a coarse grid.
                     AddDist(i, i + nodeSpacing * rx - m.Res * nodeSpacing * rz);
                 }
             }

@@ -35,8 +35,8 @@ public class Munu : Character
     private float dodgeTimer;
     public Transform crosshair;
     /// <summary>
-    /// Lerp factor applied once per Update, so the camera shift to the aiming position depends on
-    /// frame rate.
+    /// Lerp factor applied once per Update, so the camera shift to and from the aiming position
+    /// depends on frame rate.
     /// </summary>
     private float aimTransitionSpeed = 0.01f;
     private Transform pivot, cam;
